@@ -82,7 +82,7 @@ namespace V1Sage200AuthorisePLInvoice
                     {
                         returnString = URN.ToString();
                     }
-                    else
+                    else if (!authorise.SupplierTo.PLSupplierAccount.IsNull)
                     {
                         Supplier supplier = SupplierFactory.Factory.Fetch(SupplierNum);
                         try
