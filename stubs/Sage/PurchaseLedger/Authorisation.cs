@@ -15,7 +15,7 @@ namespace Sage.Accounting.PurchaseLedger
     }
 
     /// <summary>Lists the invoices awaiting authorisation for the suppliers from SupplierFrom to SupplierTo.</summary>
-    public class PurchaseAuthorisationCoordinator
+    public partial class PurchaseAuthorisationCoordinator
     {
         public Supplier SupplierFrom { get; set; } = new Supplier();
         public Supplier SupplierTo { get; set; } = new Supplier();

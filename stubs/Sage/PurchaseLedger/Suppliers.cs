@@ -33,20 +33,20 @@ namespace Sage.Accounting.PurchaseLedger
         [XmlIgnore] public NominalSpecification DefaultNominalCode { get { return NominalSpecificationFactory.Factory.CreateNew(DefaultNominalAccount, " ", " "); } }
     }
 
-    public class PLSupplierAccount
+    public partial class PLSupplierAccount
     {
         internal PLSupplierAccount(bool isNull) { IsNull = isNull; }
         public bool IsNull { get; private set; }
     }
 
-    public class SupplierAccount
+    public partial class SupplierAccount
     {
         private readonly Supplier supplier;
         internal SupplierAccount(Supplier supplier) { this.supplier = supplier; }
         public PostedPurchaseAccountEntries PostedEntries { get { return new PostedPurchaseAccountEntries(supplier.Reference); } }
     }
 
-    public class SupplierFactory
+    public partial class SupplierFactory
     {
         public static SupplierFactory Factory { get; } = new SupplierFactory();
 
@@ -103,7 +103,7 @@ namespace Sage.Accounting.PurchaseLedger
     }
 
     /// <summary>The company's posted purchase entries, or one supplier's.</summary>
-    public class PostedPurchaseAccountEntries : PersistentObjectCollection<PostedPurchaseAccountEntry>
+    public partial class PostedPurchaseAccountEntries : PersistentObjectCollection<PostedPurchaseAccountEntry>
     {
         private readonly string supplierReference;
         public PostedPurchaseAccountEntries() { }
