@@ -55,7 +55,7 @@ namespace V1Sage200InvoiceUpload
             {
                 Usage();
             }
-            else if (argv[0] == "-debug" || argv[0] == "-install")
+            else if (argv[0] == "-debug" || argv[0] == "-install" || argv[0] == "-remove" || argv[0] == "-start")
             {
                 // The debug and install paths both count as service runs, so the folder checks in
                 // Check_IniFile apply to them as well.

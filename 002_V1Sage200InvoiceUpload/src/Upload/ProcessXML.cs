@@ -6,7 +6,6 @@ using System.IO;
 using V1Sage200InvoiceUpload.Feedback;
 using V1Sage200InvoiceUpload.V1Interface;
 using V1Sage200InvoiceUpload.TempObjects;
-using V1Sage200InvoiceUpload.TempObjects.Exceptions;
 using Sage.Accounting.SagasManager;
 using Sage.Accounting.Exceptions;
 using Sage.Accounting.Financials;
