@@ -1,0 +1,156 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The invoice upload (002) as the README runs it: its ini, the archive table and the stand-ins' tools.</summary>
+    public class Upload : Run
+    {
+        public const string Exe002 = "V1Sage200InvoiceUpload.exe";
+        public string Ini { get { return Path.Combine(Dir, "upload.ini"); } }
+        public string ArchiveTable { get { return Path.Combine(Dir, "archive", "PURCHASE_INVOICES.tsv"); } }
+
+        public Upload(string iniFrom = "LogLevel=1", string iniTo = "LogLevel=0")
+        {
+            foreach (string d in new[] { "watch", "processed", "failed", "archive", "registry" })
+                Directory.CreateDirectory(Path.Combine(Dir, d));
+            File.Copy(Path.Combine(Root, "stubs", "DbCsQuery", "archive", "PURCHASE_INVOICES.tsv"), ArchiveTable);
+            File.WriteAllText(Ini, File.ReadAllText(Path.Combine(Root, "002_V1Sage200InvoiceUpload", "V1Sage200InvoiceUpload.ini"))
+                .Replace("/tmp/v1upload", Dir).Replace(iniFrom, iniTo));
+            Env["DBARCHIVE_DATA"] = Path.Combine(Dir, "archive");
+            Env["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "registry");
+            Env["SC_REGISTRY"] = Path.Combine(Dir, "services.txt");
+            Env["PATH"] = Path.Combine(Root, "stubs", "DbCsQuery", "bin", "Debug") + ":" + Path.Combine(Root, "stubs", "sc", "bin", "Debug")
+                + ":" + Environment.GetEnvironmentVariable("PATH");
+        }
+
+        /// <summary>Writes an example XML (invoice or credit) with the given text replaced, returns its path.</summary>
+        public string Xml(string name, string example = "invoice", string from = "", string to = "", string folder = "")
+        {
+            string path = Path.Combine(Dir, folder, name);
+            string text = File.ReadAllText(Path.Combine(Root, "002_V1Sage200InvoiceUpload", "examples", example + ".xml"));
+            // written beside the folder and moved in whole, as a file arrives in the watched folder
+            string temp = Path.Combine(Dir, name + ".tmp");
+            File.WriteAllText(temp, from.Length > 0 ? text.Replace(from, to) : text);
+            File.Move(temp, path);
+            return path;
+        }
+
+        public string Post(string xml) { return Exe(Exe002, "\"" + xml + "\" suser spass auser apass \"" + Ini + "\""); }
+
+        /// <summary>Waits up to 30 s for a file to appear.</summary>
+        public bool Appears(string path)
+        {
+            for (int i = 0; i < 300 && !File.Exists(path); i++) Thread.Sleep(100);
+            return File.Exists(path);
+        }
+    }
+
+    public class UploadTests
+    {
+        [Fact]
+        public void PostsANonOrderInvoiceOnceWritesTheArchiveAndAwaitsAuthorisation()
+        {
+            using (var run = new Upload())
+            {
+                string xml = run.Xml("invoice.xml");
+                Assert.Contains("SAGEURN=1004", run.Post(xml));
+                string company = run.Company(1);
+                Assert.Contains("<EntryType>4</EntryType>", company);
+                Assert.Contains("Code=\"7500-AD-100\" Amount=\"60.00\"", company);
+                Assert.Contains("Code=\"1\" Amount=\"8.00\" Goods=\"40.00\"", company);
+                Assert.Contains("Code=\"P001/LAB\" Amount=\"0\" Goods=\"40.00\" Quantity=\"2\"", company);
+                Assert.Contains("0000A2\t1\t1004\tINV-503\tCHR001\tOK", File.ReadAllText(run.ArchiveTable));
+                Assert.Contains("Invoice already posted", run.Post(xml));
+                Assert.Equal("1004", run.Exe("V1Sage200AuthorisePLInvoice.exe", "1 CHR001 1004 u p").Trim());
+            }
+        }
+
+        [Fact]
+        public void PostsANonOrderCreditNote()
+        {
+            using (var run = new Upload())
+            {
+                Assert.Contains("SAGEURN=1004", run.Post(run.Xml("credit.xml", "credit")));
+                Assert.Contains("<EntryType>5</EntryType>", run.Company(1));
+                Assert.Contains("0000A4\t1\t1004\tA-81\tACE001\tOK", File.ReadAllText(run.ArchiveTable));
+            }
+        }
+
+        [Theory]
+        [InlineData("CHR001", "ZZZ999", "Supplier ZZZ999 not found")]
+        [InlineData(">7500<", ">7999<", "Unknown nominal account")]
+        [InlineData("</Invoice>", "", "Badly formed XML")]
+        [InlineData("<BlobId>0000A2</BlobId>", "", "Does not have a node BlobId")]
+        [InlineData("Currency>", "Colour>", "Unknown Header node Colour")]
+        [InlineData(">P001<", ">P009<", "Did not find the project P009")]
+        public void RefusesAFileItCannotPost(string from, string to, string message)
+        {
+            using (var run = new Upload())
+            {
+                string output = run.Post(run.Xml("bad.xml", "invoice", from, to));
+                Assert.Contains(message, output);
+                Assert.DoesNotContain("SAGEURN", output);
+                Assert.DoesNotContain("1004", File.ReadAllText(run.ArchiveTable));
+            }
+        }
+
+        [Theory]
+        [InlineData("DbArchive_Write_Port=31418", "DbArchive_Write_Port=abc", "suser spass auser apass {ini}", "Port-number ('abc') must be numeric")]
+        [InlineData("", "", "suser spass auser apass none.ini", "Ini file none.ini does not exist")]
+        [InlineData("", "", "suser spass auser apass", "Incorect number or no parameters supplied")]
+        public void RefusesBadSettingsAndArguments(string from, string to, string args, string message)
+        {
+            using (var run = new Upload())
+            {
+                if (from.Length > 0) File.WriteAllText(run.Ini, File.ReadAllText(run.Ini).Replace(from, to));
+                Assert.Contains(message, run.Exe(Upload.Exe002, "\"" + run.Xml("i.xml") + "\" " + args.Replace("{ini}", run.Ini)));
+            }
+        }
+
+        [Fact]
+        public void DebugServiceUploadsWhatIsThereAndWhatArrives()
+        {
+            using (var run = new Upload())
+            {
+                run.Xml("first.xml", "invoice", "", "", "watch");
+                using (Process service = run.Start("mono", "\"" + Path.Combine(Run.Bin, Upload.Exe002) + "\" -debug -u auser -p apass -g suser -r spass -i \"" + run.Ini + "\""))
+                {
+                    try
+                    {
+                        Assert.True(run.Appears(Path.Combine(run.Dir, "processed", "first.xml")));
+                        run.Xml("second.xml", "credit", ">7500<", ">7999<", "watch");
+                        Assert.True(run.Appears(Path.Combine(run.Dir, "failed", "second.xml")));
+                    }
+                    finally { service.Kill(); }
+                }
+            }
+        }
+
+        [Fact]
+        public void InstallsStartsAndRemovesTheService()
+        {
+            using (var run = new Upload())
+            {
+                string exe = Path.Combine(Run.Bin, Upload.Exe002);
+                Assert.Contains("[SC] CreateService SUCCESS", run.Exe(Upload.Exe002, "-install V1Test -u auser -p apass -g suser -r spass -i \"" + run.Ini + "\""));
+                Assert.Contains("BinPath=\"" + exe + "\" -start", File.ReadAllText(Path.Combine(run.Dir, "services.txt")));
+
+                string lockFile = Path.Combine(run.Dir, "service.lock");
+                run.Start("mono-service", "-l:\"" + lockFile + "\" \"" + exe + "\" -start").WaitForExit();
+                try
+                {
+                    run.Xml("dropped.xml", "invoice", "", "", "watch");
+                    Assert.True(run.Appears(Path.Combine(run.Dir, "processed", "dropped.xml")));
+                }
+                finally { Process.GetProcessById(int.Parse(File.ReadAllText(lockFile).Trim())).Kill(); }
+
+                Assert.Contains("[SC] DeleteService SUCCESS", run.Exe(Upload.Exe002, "-remove V1Test"));
+                Assert.DoesNotContain("V1Test", File.ReadAllText(Path.Combine(run.Dir, "services.txt")));
+            }
+        }
+    }
+}
