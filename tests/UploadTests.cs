@@ -27,17 +27,20 @@ namespace Tests
                 + ":" + Environment.GetEnvironmentVariable("PATH");
         }
 
-        /// <summary>Writes an example XML (invoice or credit) with the given text replaced, returns its path.</summary>
-        public string Xml(string name, string example = "invoice", string from = "", string to = "", string folder = "")
+        /// <summary>Writes an example XML into the test folder (name may hold a subfolder) with pairs of texts swapped, returns its path.</summary>
+        public string Xml(string name, string example, params string[] swaps)
         {
-            string path = Path.Combine(Dir, folder, name);
+            string path = Path.Combine(Dir, name);
             string text = File.ReadAllText(Path.Combine(Root, "002_V1Sage200InvoiceUpload", "examples", example + ".xml"));
+            for (int i = 0; i < swaps.Length; i += 2) text = text.Replace(swaps[i], swaps[i + 1]);
             // written beside the folder and moved in whole, as a file arrives in the watched folder
-            string temp = Path.Combine(Dir, name + ".tmp");
-            File.WriteAllText(temp, from.Length > 0 ? text.Replace(from, to) : text);
+            string temp = Path.Combine(Dir, Path.GetFileName(name) + ".tmp");
+            File.WriteAllText(temp, text);
             File.Move(temp, path);
             return path;
         }
+
+        public string Archive { get { return File.ReadAllText(ArchiveTable); } }
 
         public string Post(string xml) { return Exe(Exe002, "\"" + xml + "\" suser spass auser apass \"" + Ini + "\""); }
 
@@ -56,14 +59,14 @@ namespace Tests
         {
             using (var run = new Upload())
             {
-                string xml = run.Xml("invoice.xml");
+                string xml = run.Xml("invoice.xml", "invoice");
                 Assert.Contains("SAGEURN=1004", run.Post(xml));
                 string company = run.Company(1);
                 Assert.Contains("<EntryType>4</EntryType>", company);
                 Assert.Contains("Code=\"7500-AD-100\" Amount=\"60.00\"", company);
                 Assert.Contains("Code=\"1\" Amount=\"8.00\" Goods=\"40.00\"", company);
                 Assert.Contains("Code=\"P001/LAB\" Amount=\"0\" Goods=\"40.00\" Quantity=\"2\"", company);
-                Assert.Contains("0000A2\t1\t1004\tINV-503\tCHR001\tOK", File.ReadAllText(run.ArchiveTable));
+                Assert.Contains("0000A2\t1\t1004\tINV-503\tCHR001\tOK", run.Archive);
                 Assert.Contains("Invoice already posted", run.Post(xml));
                 Assert.Equal("1004", run.Exe("V1Sage200AuthorisePLInvoice.exe", "1 CHR001 1004 u p").Trim());
             }
@@ -76,7 +79,7 @@ namespace Tests
             {
                 Assert.Contains("SAGEURN=1004", run.Post(run.Xml("credit.xml", "credit")));
                 Assert.Contains("<EntryType>5</EntryType>", run.Company(1));
-                Assert.Contains("0000A4\t1\t1004\tA-81\tACE001\tOK", File.ReadAllText(run.ArchiveTable));
+                Assert.Contains("0000A4\t1\t1004\tA-81\tACE001\tOK", run.Archive);
             }
         }
 
@@ -94,7 +97,7 @@ namespace Tests
                 string output = run.Post(run.Xml("bad.xml", "invoice", from, to));
                 Assert.Contains(message, output);
                 Assert.DoesNotContain("SAGEURN", output);
-                Assert.DoesNotContain("1004", File.ReadAllText(run.ArchiveTable));
+                Assert.DoesNotContain("1004", run.Archive);
             }
         }
 
@@ -107,7 +110,7 @@ namespace Tests
             using (var run = new Upload())
             {
                 if (from.Length > 0) File.WriteAllText(run.Ini, File.ReadAllText(run.Ini).Replace(from, to));
-                Assert.Contains(message, run.Exe(Upload.Exe002, "\"" + run.Xml("i.xml") + "\" " + args.Replace("{ini}", run.Ini)));
+                Assert.Contains(message, run.Exe(Upload.Exe002, "\"" + run.Xml("i.xml", "invoice") + "\" " + args.Replace("{ini}", run.Ini)));
             }
         }
 
@@ -116,13 +119,13 @@ namespace Tests
         {
             using (var run = new Upload())
             {
-                run.Xml("first.xml", "invoice", "", "", "watch");
+                run.Xml("watch/first.xml", "invoice");
                 using (Process service = run.Start("mono", "\"" + Path.Combine(Run.Bin, Upload.Exe002) + "\" -debug -u auser -p apass -g suser -r spass -i \"" + run.Ini + "\""))
                 {
                     try
                     {
                         Assert.True(run.Appears(Path.Combine(run.Dir, "processed", "first.xml")));
-                        run.Xml("second.xml", "credit", ">7500<", ">7999<", "watch");
+                        run.Xml("watch/second.xml", "credit", ">7500<", ">7999<");
                         Assert.True(run.Appears(Path.Combine(run.Dir, "failed", "second.xml")));
                     }
                     finally { service.Kill(); }
@@ -143,7 +146,7 @@ namespace Tests
                 run.Start("mono-service", "-l:\"" + lockFile + "\" \"" + exe + "\" -start").WaitForExit();
                 try
                 {
-                    run.Xml("dropped.xml", "invoice", "", "", "watch");
+                    run.Xml("watch/dropped.xml", "invoice");
                     Assert.True(run.Appears(Path.Combine(run.Dir, "processed", "dropped.xml")));
                 }
                 finally { Process.GetProcessById(int.Parse(File.ReadAllText(lockFile).Trim())).Kill(); }

@@ -49,6 +49,10 @@ namespace V1Sage200InvoiceUpload.Upload
             List<TaxItem> TaxItems)
         {
             Log.AddLog("POP and Match Invoice");
+            // The lists are static: without this, a later upload in the same run (the service
+            // modes) would also carry this upload's project lines and match flags.
+            OrderHasProject.Clear();
+            ProjDataLines.Clear();
             string posting_reference = "";
             int match_count = 0;
             bool is_charge_matching_on = false;
@@ -323,7 +327,7 @@ namespace V1Sage200InvoiceUpload.Upload
                     if (ProjDataLines.Count() > 0)
                        {
 
-                            PCProjectPurchaseInvoiceAnalysisCoordinator PITradingNotificationInstrumentCoordinator = (PCProjectPurchaseInvoiceAnalysisCoordinator)tradingNotificationInstrument.GetExtension(typeof(Sage.Accounting.ProjectCosting.Integration.PCProjectAnalysisCoordinator));
+                            PCProjectAnalysisCoordinator PITradingNotificationInstrumentCoordinator = (PCProjectAnalysisCoordinator)tradingNotificationInstrument.GetExtension(typeof(Sage.Accounting.ProjectCosting.Integration.PCProjectAnalysisCoordinator));
                             // Any project analysis the posting generated is cleared first, so that
                             // ProjectAnalysis can rebuild it from the captured lines without
                             // doubling the cost.

@@ -38,7 +38,7 @@ namespace Sage.StandIn
         /// <summary>Copies the public read/write properties of a stored record into another object of its type.</summary>
         internal static void Into(object from, object to)
         {
-            foreach (PropertyInfo p in from.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0))
+            foreach (PropertyInfo p in to.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0))
                 p.SetValue(to, p.GetValue(from, null), null);
         }
     }
