@@ -113,7 +113,7 @@ namespace Tests
             using (var run = new Upload())
             {
                 run.Xml("watch/first.xml", "pop-invoice");
-                using (Process service = run.Start("mono", "\"" + Path.Combine(Run.Bin, Upload.Exe002) + "\" -debug -u auser -p apass -g suser -r spass -i \"" + run.Ini + "\""))
+                using (Process service = run.DebugService())
                 {
                     try
                     {

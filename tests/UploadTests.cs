@@ -44,6 +44,12 @@ namespace Tests
 
         public string Post(string xml) { return Exe(Exe002, "\"" + xml + "\" suser spass auser apass \"" + Ini + "\""); }
 
+        /// <summary>Starts the service in-process (-debug), as the README does.</summary>
+        public Process DebugService()
+        {
+            return Start("mono", "\"" + Path.Combine(Bin, Exe002) + "\" -debug -u auser -p apass -g suser -r spass -i \"" + Ini + "\"");
+        }
+
         /// <summary>Waits up to 30 s for a file to appear.</summary>
         public bool Appears(string path)
         {
@@ -120,7 +126,7 @@ namespace Tests
             using (var run = new Upload())
             {
                 run.Xml("watch/first.xml", "invoice");
-                using (Process service = run.Start("mono", "\"" + Path.Combine(Run.Bin, Upload.Exe002) + "\" -debug -u auser -p apass -g suser -r spass -i \"" + run.Ini + "\""))
+                using (Process service = run.DebugService())
                 {
                     try
                     {
