@@ -16,7 +16,7 @@ namespace ScreenHost
     ///   row LIST N     click row N (from 0) of a list or grid
     ///   click BUTTON   click a button (the amendments add V1ViewButton, V1BarcodeButton, FindV1Button)
     ///   save           click the save button: the screen saves, then raises EndSave
-    ///   tab TABS TEXT  choose a tab page
+    ///   tab TABS N     choose tab page N (from 0)
     ///   select         choose the screen's record again (NewBusinessObjectSelected)
     ///   shot FILE.png  save a picture of the screen
     /// In step mode each message box is printed ("message: ...") and closed, and a picture of it is
@@ -66,7 +66,7 @@ namespace ScreenHost
                     case "row": string list = steps.Dequeue(), row = steps.Dequeue(); Run(step, () => screen.Find<Sage.StandIn.RowList>(list).ClickRow(int.Parse(row))); break;
                     case "click": string button = steps.Dequeue(); Run(step, () => screen.Find<Button>(button).PerformClick()); break;
                     case "save": Run(step, () => screen.Find<Button>("saveButton").PerformClick()); break;
-                    case "tab": var tabs = screen.Find<TabControl>(steps.Dequeue()); string text = steps.Dequeue(); Run(step, () => tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().First(p => p.Text == text)); break;
+                    case "tab": var tabs = screen.Find<TabControl>(steps.Dequeue()); string page = steps.Dequeue(); Run(step, () => tabs.SelectedIndex = int.Parse(page)); break;
                     case "select": Run(step, () => screen.Amendable.RaiseNewBusinessObjectSelected(screen.Amendable.BoundObjects[0])); break;
                     case "shot": lastShot = steps.Dequeue(); Shot(screen.Form, lastShot); break;
                     default: Console.WriteLine("unknown step " + step); break;

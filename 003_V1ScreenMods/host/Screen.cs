@@ -33,8 +33,13 @@ namespace ScreenHost
             Form.Controls.Add(Panel);
             Amendable = new AmendableForm(Form);
             Save = () => { foreach (var o in Amendable.BoundObjects.OfType<Sage.ObjectStore.PersistentObject>()) o.Update(); };
-            Button save = Add<Button>(Panel, "saveButton", "Save");
-            save.Click += (s, e) => { Save(); Amendable.RaiseEndSave(true); };
+            SaveButton("saveButton", "Save");
+        }
+
+        /// <summary>A button that saves the screen, then raises EndSave.</summary>
+        public void SaveButton(string name, string text)
+        {
+            Add<Button>(Panel, name, text).Click += (s, e) => { Save(); Amendable.RaiseEndSave(true); };
         }
 
         /// <summary>Binds the screen's objects; the first is its record.</summary>
@@ -58,9 +63,16 @@ namespace ScreenHost
             list.Width = 720;
             list.Height = 140;
             foreach (string c in columns) list.Columns.Add(c, 130);
-            foreach (object row in rows)
-                list.Items.Add(row, columns.Select(c => Convert.ToString(row.GetType().GetProperty(c).GetValue(row, null))).ToArray());
+            Fill(list, rows);
             return list;
+        }
+
+        /// <summary>Shows the rows in a list in place of those it had.</summary>
+        public void Fill(Sage.StandIn.RowList list, IEnumerable rows)
+        {
+            ((ListView)list).Items.Clear();
+            foreach (object row in rows)
+                list.Items.Add(row, list.Columns.Cast<ColumnHeader>().Select(c => Convert.ToString(row.GetType().GetProperty(c.Text).GetValue(row, null))).ToArray());
         }
 
         public TabControl Tabs(string name, params string[] pages)

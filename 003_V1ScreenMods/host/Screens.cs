@@ -1,13 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Sage.Accounting.Common;
 using Sage.Accounting.NominalLedger.Views;
+using Sage.Accounting.POP;
+using Sage.Accounting.POP.Views;
 using Sage.Accounting.ProjectCosting;
 using Sage.Accounting.PurchaseLedger;
 using Sage.Accounting.SalesLedger;
 using Sage.Accounting.SOP;
 using Sage.Accounting.SOP.Views;
+using Sage.Accounting.TradeLedger;
 using V1ScreenMods.NominalLedger;
+using V1ScreenMods.POP;
 using V1ScreenMods.ProjectCosting;
 using V1ScreenMods.PurchaseLedger;
 using V1ScreenMods.SalesLedger;
@@ -47,6 +52,48 @@ namespace ScreenHost
                 s.Rows<CList>(null, "historicaltransactionsList", new NominalAccountDeletedViews(), "URN", "Source", "Reference", "InstrumentDate");
                 return new NominalTransactionEnq(s.Amendable);
             },
+
+            ["PurchaseInvoice"] = s => { EntryScreen(s, () => Fill(PurchaseInvoiceInstrumentFactory.Factory.CreateNew())); return new PurchaseInvoice(s.Amendable, "Invoice"); },
+            ["PurchaseCreditNote"] = s => { EntryScreen(s, () => Fill(PurchaseCreditNoteInstrumentFactory.Factory.CreateNew())); return new PurchaseInvoice(s.Amendable, "Credit"); },
+            ["BatchPurchaseInvoice"] = s => { EntryScreen(s, () => Fill(PurchaseInvoiceInstrumentFactory.Factory.CreateNew())); return new BatchPurchaseInvoice(s.Amendable, "Invoice"); },
+            ["BatchPurchaseCreditNote"] = s => { EntryScreen(s, () => Fill(PurchaseCreditNoteInstrumentFactory.Factory.CreateNew())); return new BatchPurchaseInvoice(s.Amendable, "Credit"); },
+            ["PurchaseBatchTransactionManager"] = s =>
+            {
+                var batch = new PurchaseBatchCoordinator();
+                batch.Add(Fill(PurchaseInvoiceInstrumentFactory.Factory.CreateNew()));
+                batch.Add(Fill(PurchaseCreditNoteInstrumentFactory.Factory.CreateNew()));
+                s.Bind(batch);
+                s.Rows<OList>(null, "batchHeadersList", batch.Batch.BatchItems.Select(i => i.TradeInstrument), "InstrumentNo", "NetValue");
+                s.Save = batch.Commit;
+                return new PurchaseBatchTransactionManager(s.Amendable);
+            },
+
+            // purchase orders
+            ["AddPurchaseOrder"] = s =>
+            {
+                var order = new POPOrder { Supplier = new Suppliers().First, DocumentDate = DateTime.Today };
+                order.Lines.Add(new POPStandardItemLine { ItemCode = "DESK/1", ItemDescription = "Desk", LineQuantity = 1, UnitBuyingPrice = 150, NominalAccount = "7500" });
+                s.Bind(order.Supplier, order);
+                s.Save = () => { order.ResetDocumentNo(); order.Update(); };
+                return new AddPurchaseOrder(s.Amendable);
+            },
+            ["POPGRN"] = s => { s.Bind(new POPReceiptReturnAdjustment(new POPOrders().Last())); return new POPGRN(s.Amendable); },
+            ["AmendGoodsReceived"] = s =>
+            {
+                s.Rows<Grid>(null, "grid", new POPReceiptReturns().Select(l => new POPAmendReceiptReturnItem(l)), "GRNDocumentNo", "DocumentDate");
+                return new AmendGoodsReceived(s.Amendable);
+            },
+            ["DeliveryDespatchHistory"] = s => { s.Rows<OList>(null, "list", new POPReceiptReturnViews(), "DocumentNo", "DocumentDate"); return new DeliveryDespatchHistory(s.Amendable); },
+            ["AmendPurchaseOrderDetails"] = s => { POPOrder o = new POPOrders().First; s.Bind(o.Supplier, new POPOrderReturn(o)); return new AmendPurchaseOrderDetails(s.Amendable); },
+            ["PopOrderDetails"] = s => { POPOrder o = new POPOrders().First; s.Bind(o.Supplier, new POPOrderReturn(o)); return new PopOrderDetails(s.Amendable); },
+            ["ViewPurchaseOrder"] = s =>
+            {
+                var tabs = s.Tabs("tabControl", "Current Orders", "Archived Orders");
+                var list = s.Rows<OList>(null, "list", new POPOrders().Select(o => new POPOrderItemView(o)), "DocumentNo", "DocumentDate");
+                tabs.SelectedIndexChanged += (o, e) => s.Fill(list, tabs.SelectedIndex == 0 ? new POPOrders().Select(x => (object)new POPOrderItemView(x)) : new ArchivedPOPOrders().Select(x => new POPArchivedOrderItemView(x)));
+                return new ViewPurchaseOrder(s.Amendable);
+            },
+            ["PopHistoryTrans"] = s => { s.Rows<CList>(null, "list", new POPInvoiceCreditLines(), "POPInvoiceCreditNo", "InvoiceCreditDate"); return new PopHistoryTrans(s.Amendable); },
 
             // sales ledger and sales orders
             ["CustomerEnq"] = s => { s.Bind(new Customers().First); return new CustomerEnq(s.Amendable); },
@@ -114,6 +161,26 @@ namespace ScreenHost
             ["ViewItemDetails"] = s => new ViewItemDetails(s.Amendable),
             ["CompanyDetails"] = s => new CompanyDetails(s.Amendable),
         };
+
+        /// <summary>An entry screen: after each save it starts the next document.</summary>
+        static void EntryScreen(Screen s, Func<TradingNotificationInstrument> next)
+        {
+            s.SaveButton("saveRetainButton", "Save and retain");
+            s.Bind(next());
+            s.Save = () => { ((TradingNotificationInstrument)s.Amendable.BoundObjects[0]).Update(); s.Amendable.BoundObjects[0] = next(); };
+        }
+
+        /// <summary>The document a user enters: the first supplier's, for 100.00 to nominal 5000.</summary>
+        static T Fill<T>(T document) where T : TradingNotificationInstrument
+        {
+            document.Supplier = new Suppliers().First;
+            document.InstrumentNo = "SCR-" + DateTime.Now.ToString("HHmmss");
+            document.InstrumentDate = DateTime.Today;
+            document.NetValue = 100;
+            document.NominalAnalysisItems[0].NominalSpecification = NominalSpecificationFactory.Factory.CreateNew("5000", " ", " ");
+            document.NominalAnalysisItems[0].Amount = 100;
+            return document;
+        }
 
         /// <summary>A new sales order for the first customer; after each save the screen starts the next one.</summary>
         static void NewOrder(Screen s)

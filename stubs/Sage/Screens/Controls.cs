@@ -23,7 +23,7 @@ namespace Sage.StandIn
         public new RowItems Items { get; private set; }
 
         /// <summary>The row last chosen; before any, the first row (null when there are none).</summary>
-        public new RowItem FocusedItem { get { return focused ?? (Items.Count > 0 ? Items[0] : null); } }
+        public new RowItem FocusedItem { get { return focused != null && focused.ListView == this ? focused : Items.Count > 0 ? Items[0] : null; } }
 
         /// <summary>What a user's click on a row does: the row gets the focus, then Click is raised.</summary>
         public void ClickRow(int index)

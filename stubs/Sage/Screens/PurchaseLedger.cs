@@ -82,17 +82,25 @@ namespace Sage.Accounting.PurchaseLedger
         public static readonly MessageSource BatchItemCommittedSource = new MessageSource("PurchaseBatchItemCommitted");
     }
 
-    /// <summary>One invoice or credit note of a purchase batch; Commit posts it and announces it.</summary>
-    public class PendingPurchaseBatchItem
+    /// <summary>The purchase batch entry: Commit posts each item of the batch and announces it.</summary>
+    public class PurchaseBatchCoordinator
     {
-        public PendingPurchaseBatchItem(TradingInstrument instrument) { TradeInstrument = instrument; }
+        public PendingPurchaseBatchEntry Batch { get; } = new PendingPurchaseBatchEntry();
 
-        public TradingInstrument TradeInstrument { get; private set; }
+        public void Add(TradingNotificationInstrument instrument)
+        {
+            Batch.BatchItems.Add(instrument is PurchaseInvoiceInstrument ? (PendingPurchaseBatchItem)new PendingPurchaseInvoiceBatchItem(instrument) : new PendingPurchaseCreditNoteBatchItem(instrument));
+        }
 
+        /// <summary>Posts the items in turn; the purchase ledger sends each, once posted, to the batch commit subscribers.</summary>
         public void Commit()
         {
-            TradeInstrument.Update();
-            MessageService.GetInstance().Publish(PurchaseLedgerMessageSource.BatchItemCommittedSource, this);
+            foreach (PendingPurchaseBatchItem item in Batch.BatchItems)
+            {
+                item.TradeInstrument.Update();
+                MessageService.GetInstance().Publish(PurchaseLedgerMessageSource.BatchItemCommittedSource, item);
+            }
+            Batch.BatchItems.Clear();
         }
     }
 }
@@ -114,6 +122,12 @@ namespace Sage.Accounting.PurchaseLedger.Views
 
 namespace Sage.Accounting.TradeLedger
 {
+    public abstract partial class TradingInstrument
+    {
+        /// <summary>Invoice or credit note, for an instrument that is one; screens compare its name.</summary>
+        public TradingAccountEntryTypeEnum EntryType { get { return (TradingAccountEntryTypeEnum)((TradingNotificationInstrument)this).EntryType; } }
+    }
+
     /// <summary>What posted supplier and customer entries share, as the enquiries read it.</summary>
     public interface TradingAccountEntry
     {
