@@ -20,7 +20,7 @@ namespace ScreenHost
     ///   select         choose the screen's record again (NewBusinessObjectSelected)
     ///   shot FILE.png  save a picture of the screen
     /// In step mode each message box is printed ("message: ...") and closed, and a picture of it is
-    /// saved beside the last shot file when there is one.
+    /// saved beside the shot file (the first, until the next is taken) when there is one.
     /// </summary>
     public static class Program
     {
@@ -42,13 +42,14 @@ namespace ScreenHost
             screen = new Screen(args[0]);
             var steps = new Queue<string>(args.Skip(1));
             bool scripted = steps.Count > 0;
+            lastShot = args.SkipWhile(a => a != "shot").Skip(1).FirstOrDefault();
             if (scripted) CloseBoxes();
             screen.Amendment = Screens.Table[args[0]](screen);
             Console.WriteLine("screen " + args[0] + ": " + screen.Amendment.GetType().FullName);
             screen.Load();
             screen.Form.Shown += (s, e) =>
             {
-                if (screen.Amendable.BoundObjects.Count > 0) Run("select", () => screen.Amendable.RaiseNewBusinessObjectSelected(screen.Amendable.BoundObjects[0]));
+                Select();
                 PrintButtons();
                 if (scripted) screen.Form.BeginInvoke(new Action(() => { RunSteps(steps); screen.Form.Close(); }));
             };
@@ -67,13 +68,19 @@ namespace ScreenHost
                     case "click": string button = steps.Dequeue(); Run(step, () => screen.Find<Button>(button).PerformClick()); break;
                     case "save": Run(step, () => screen.Find<Button>("saveButton").PerformClick()); break;
                     case "tab": var tabs = screen.Find<TabControl>(steps.Dequeue()); string page = steps.Dequeue(); Run(step, () => tabs.SelectedIndex = int.Parse(page)); break;
-                    case "select": Run(step, () => screen.Amendable.RaiseNewBusinessObjectSelected(screen.Amendable.BoundObjects[0])); break;
+                    case "select": Select(); break;
                     case "shot": lastShot = steps.Dequeue(); Shot(screen.Form, lastShot); break;
                     default: Console.WriteLine("unknown step " + step); break;
                 }
                 Application.DoEvents();
                 PrintButtons();
             }
+        }
+
+        /// <summary>The screen shows its record (the first bound object), if it has one.</summary>
+        static void Select()
+        {
+            if (screen.Amendable.BoundObjects.Count > 0) Run("select", () => screen.Amendable.RaiseNewBusinessObjectSelected(screen.Amendable.BoundObjects[0]));
         }
 
         /// <summary>Runs what a step sets off; an exception from the amendment is printed, as the host would report it.</summary>
