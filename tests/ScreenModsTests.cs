@@ -5,7 +5,12 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>Runs alone: under a loaded machine a new X client sometimes fails to open Xvfb's display.</summary>
+    [CollectionDefinition("Screens", DisableParallelization = true)]
+    public class ScreensCollection { }
+
     /// <summary>The screen amendments (003), each created by the host example on its screen (ScreenHost.exe SCREEN STEPS).</summary>
+    [Collection("Screens")]
     public class ScreenModsTests
     {
         const string Search = "http://localhost/DbWebQ/DbWebQ.dll?DbQCMD=LOGIN&DbQUser=v1user&DbQPass=*****&DbQCMDNext=SEARCH&DOCID=";
@@ -48,7 +53,7 @@ namespace Tests
             using (var run = new ScreenRun())
             {
                 Assert.Matches(@"V1ViewButton\[View (Image|Documents)\]", run.Host(screen + " click V1ViewButton"));
-                Assert.Contains(Search + address, run.Log);
+                run.Logged(Search + address);
             }
         }
 
@@ -142,7 +147,7 @@ namespace Tests
             using (var run = new ScreenRun(changes.Split(' ')))
             {
                 run.Host("PLTransactionEnq click V1ViewButton");
-                Assert.Contains(address, run.Log);
+                run.Logged(address);
             }
         }
     }

@@ -40,7 +40,13 @@ namespace Tests
         }
 
         /// <summary>Runs the host example on a screen with steps and returns what it printed.</summary>
-        public string Host(string screenAndSteps) { return Exe("ScreenHost.exe", screenAndSteps); }
+        public string Host(string screenAndSteps) { return Output += Exe("ScreenHost.exe", screenAndSteps); }
+
+        /// <summary>All the host printed in this run.</summary>
+        public string Output = "";
+
+        /// <summary>Fails unless the log has the text, showing what the host printed.</summary>
+        public void Logged(string text) { Xunit.Assert.True(Log.Contains(text), "Not in the log: " + text + "\nHost printed:\n" + Output); }
 
         public string Log { get { return File.Exists(LogFile) ? File.ReadAllText(LogFile) : ""; } }
 
