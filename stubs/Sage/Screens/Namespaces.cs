@@ -2,7 +2,6 @@
 // directive but take no type from. A using of a namespace from another assembly needs a type in it;
 // an internal one is enough. Not the host's code.
 namespace Sage.Accounting.CSV { internal static class ScreenModsNamespace { } }
-namespace Sage.Accounting.Stock { internal static class ScreenModsNamespace { } }
 namespace Sage.Accounting.Setup { internal static class ScreenModsNamespace { } }
 namespace Sage.Accounting.Reports { internal static class ScreenModsNamespace { } }
 namespace Sage.Common.Plugin { internal static class ScreenModsNamespace { } }
@@ -25,12 +24,8 @@ namespace Sage.Utils { internal static class ScreenModsNamespace { } }
 namespace Sage.Utils.Logic { internal static class ScreenModsNamespace { } }
 namespace Sage.Common.Tracing { internal static class ScreenModsNamespace { } }
 namespace Sage.Accounting.SystemManager { internal static class ScreenModsNamespace { } }
-namespace Sage.Common.Collections.Generic { internal static class ScreenModsNamespace { } }
-namespace Sage.Common.Data { internal static class ScreenModsNamespace { } }
 namespace Sage.Common.Syntax { internal static class ScreenModsNamespace { } }
-namespace Sage.Accounting.Financials { internal static class ScreenModsNamespace { } }
 namespace Sage.MMS.SOP { internal static class ScreenModsNamespace { } }
 namespace Sage.Accounting.PurchaseLedger.Messaging { internal static class ScreenModsNamespace { } }
 namespace Sage.Accounting.SalesLedger.Messaging { internal static class ScreenModsNamespace { } }
 namespace Sage.Accounting.Commercials { internal static class ScreenModsNamespace { } }
-namespace Sage.Accounting.POP.Views { internal static class ScreenModsNamespace { } }

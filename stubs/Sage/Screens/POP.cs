@@ -26,11 +26,10 @@ namespace Sage.Accounting.POP
     /// <summary>An order (or return) as the order screens show it.</summary>
     public class POPOrderReturn
     {
-        public POPOrderReturn(POPOrder order) { Order = order; }
-        public POPOrder Order { get; private set; }
-        public string DocumentNo { get { return Order.DocumentNo; } }
-        public DateTime DocumentDate { get { return Order.DocumentDate; } }
-        public Supplier Supplier { get { return Order.Supplier; } }
+        private readonly POPOrder order;
+        public POPOrderReturn(POPOrder order) { this.order = order; }
+        public string DocumentNo { get { return order.DocumentNo; } }
+        public DateTime DocumentDate { get { return order.DocumentDate; } }
     }
 
     /// <summary>The heading of a goods received note: its number and date.</summary>

@@ -35,7 +35,12 @@ namespace Sage.Accounting.SalesLedger
         }
     }
 
-    /// <summary>A posted customer entry (EntryType as for suppliers: 4 invoice, 5 credit note, 6 receipt), optionally for a project.</summary>
+    public class Customers : Sage.ObjectStore.PersistentObjectCollection<Customer>
+    {
+        protected override IEnumerable<Customer> Source { get { return CompanyStore.Data.Customers; } }
+    }
+
+    /// <summary>A posted customer entry (EntryType as for suppliers: 4 invoice, 5 credit note, 6 payment), optionally for a project.</summary>
     public class PostedSalesAccountEntry
     {
         public long URN { get; set; }
@@ -43,7 +48,6 @@ namespace Sage.Accounting.SalesLedger
         public long EntryType { get; set; }
         public string InstrumentNo { get; set; }
         public DateTime InstrumentDate { get; set; }
-        public decimal DocumentGrossValue { get; set; }
         public string ProjectCode { get; set; }
     }
 
@@ -98,13 +102,5 @@ namespace Sage.Accounting.TradeLedger
                 default: return "Other";
             }
         }
-    }
-}
-
-namespace Sage.Accounting.SalesLedger
-{
-    public class Customers : Sage.ObjectStore.PersistentObjectCollection<Customer>
-    {
-        protected override IEnumerable<Customer> Source { get { return CompanyStore.Data.Customers; } }
     }
 }
