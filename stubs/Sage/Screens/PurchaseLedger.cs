@@ -125,7 +125,7 @@ namespace Sage.Accounting.TradeLedger
     public abstract partial class TradingInstrument
     {
         /// <summary>Invoice or credit note, for an instrument that is one; screens compare its name.</summary>
-        public TradingAccountEntryTypeEnum EntryType { get { return (TradingAccountEntryTypeEnum)((TradingNotificationInstrument)this).EntryType; } }
+        public TradingAccountEntryTypeEnum EntryType { get { return (TradingAccountEntryTypeEnum)((TradingNotificationInstrument)this).PostedEntryType; } }
     }
 
     /// <summary>What posted supplier and customer entries share, as the enquiries read it.</summary>

@@ -13,7 +13,7 @@ using Sage.StandIn;
 
 namespace Sage.Accounting.TradeLedger
 {
-    public abstract class TradingInstrument : PersistentObject
+    public abstract partial class TradingInstrument : PersistentObject
     {
         private readonly Dictionary<Type, object> extensions = new Dictionary<Type, object>();
 
@@ -31,7 +31,7 @@ namespace Sage.Accounting.TradeLedger
     }
 
     /// <summary>An invoice or credit note: a header, nominal and tax analysis; Update posts it.</summary>
-    public abstract class TradingNotificationInstrument : TradingInstrument
+    public abstract partial class TradingNotificationInstrument : TradingInstrument
     {
         protected TradingNotificationInstrument()
         {
@@ -40,7 +40,7 @@ namespace Sage.Accounting.TradeLedger
             TaxAnalysisItems.AddNew();
         }
 
-        internal abstract long EntryType { get; }
+        internal abstract long PostedEntryType { get; }
         /// <summary>Run once the entry is posted, inside the same save (order matching counts invoiced lines here).</summary>
         internal Action<PostedPurchaseAccountEntry> AfterPosting;
 
@@ -65,7 +65,8 @@ namespace Sage.Accounting.TradeLedger
         public decimal CoreTaxValue { get { return TaxAnalysisItems.Cast<TaxAnalysisItem>().Sum(t => t.TaxAmount); } }
 
         public PostedPurchaseAccountEntry ActualPostedAccountEntry { get; private set; }
-        public PostingReference PostingReference { get { return ActualPostedAccountEntry == null ? null : ActualPostedAccountEntry.PostingReference; } }
+        /// <summary>Before posting, the URN the instrument will be given.</summary>
+        public PostingReference PostingReference { get { return ActualPostedAccountEntry == null ? new PostingReference(CompanyStore.Data.LastURN + 1) : ActualPostedAccountEntry.PostingReference; } }
 
         /// <summary>
         /// Posts the instrument: checks the supplier and every nominal code against the company
@@ -88,7 +89,7 @@ namespace Sage.Accounting.TradeLedger
             {
                 URN = data.NextURN(),
                 SupplierReference = Supplier.Reference,
-                EntryType = EntryType,
+                EntryType = PostedEntryType,
                 InstrumentNo = InstrumentNo,
                 SecondReferenceNo = SecondReferenceNo,
                 InstrumentDate = InstrumentDate,
@@ -96,7 +97,7 @@ namespace Sage.Accounting.TradeLedger
                 DocumentTaxValue = TaxValue,
                 DocumentGrossValue = NetValue + TaxValue,
                 Queried = Queried,
-                AwaitingAuthorisation = EntryType == PostedPurchaseAccountEntry.InvoiceType && data.AuthorisePurchaseInvoices,
+                AwaitingAuthorisation = PostedEntryType == PostedPurchaseAccountEntry.InvoiceType && data.AuthorisePurchaseInvoices,
                 NominalAnalysis = nominals.Select(n => new PostedAnalysis { Code = n.NominalSpecification.ToString(), Amount = n.Amount, Narrative = n.Narrative }).ToList(),
                 TaxAnalysis = taxes.Select(t => new PostedAnalysis { Code = t.TaxCode.Code.ToString(), Goods = t.Goods, Amount = t.TaxAmount }).ToList(),
             };
@@ -166,7 +167,7 @@ namespace Sage.Accounting.PurchaseLedger
 
     public class PurchaseInvoiceInstrument : Sage.Accounting.TradeLedger.TradingNotificationInstrument
     {
-        internal override long EntryType { get { return PostedPurchaseAccountEntry.InvoiceType; } }
+        internal override long PostedEntryType { get { return PostedPurchaseAccountEntry.InvoiceType; } }
 
         internal override object CreateExtension(Type type)
         {
@@ -176,7 +177,7 @@ namespace Sage.Accounting.PurchaseLedger
 
     public class PurchaseCreditNoteInstrument : Sage.Accounting.TradeLedger.TradingNotificationInstrument
     {
-        internal override long EntryType { get { return PostedPurchaseAccountEntry.CreditNoteType; } }
+        internal override long PostedEntryType { get { return PostedPurchaseAccountEntry.CreditNoteType; } }
 
         internal override object CreateExtension(Type type)
         {
