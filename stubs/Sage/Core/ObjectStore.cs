@@ -94,8 +94,8 @@ namespace Sage.ObjectStore
 
     public class PersistentObject
     {
-        /// <summary>Saves this object to the company data.</summary>
-        public virtual void Update() { }
+        /// <summary>Saves this object with the company data that holds it.</summary>
+        public virtual void Update() { CompanyStore.Save(); }
     }
 
     /// <summary>
