@@ -65,7 +65,8 @@ namespace Sage.Accounting.PurchaseLedger
     /// </summary>
     public partial class PostedPurchaseAccountEntry
     {
-        public const long InvoiceType = 4, CreditNoteType = 5;
+        public const long InvoiceType = (long)Sage.Accounting.TradeLedger.TradingAccountEntryTypeEnum.TradingAccountEntryTypeInvoice;
+        public const long CreditNoteType = (long)Sage.Accounting.TradeLedger.TradingAccountEntryTypeEnum.TradingAccountEntryTypeCreditNote;
         private string queried = "";
 
         public long URN { get; set; }

@@ -51,7 +51,7 @@ namespace Sage.Accounting.ProjectCosting
             {
                 var data = CompanyStore.Data;
                 return data.PostedPurchaseEntries.Where(e => e.ProjectAnalysis.Count > 0)
-                    .Select(e => new PCTransaction { ProjectCode = e.ProjectAnalysis[0].Code.Split('/')[0], TransactionType = e.EntryType == 4 ? "Purchase Invoice" : "Purchase Credit Note", URN = e.URN, TransactionDate = e.InstrumentDate })
+                    .Select(e => new PCTransaction { ProjectCode = e.ProjectAnalysis[0].Code.Split('/')[0], TransactionType = e.EntryType == Sage.Accounting.PurchaseLedger.PostedPurchaseAccountEntry.InvoiceType ? "Purchase Invoice" : "Purchase Credit Note", URN = e.URN, TransactionDate = e.InstrumentDate })
                     .Concat(data.ProjectTransactions.Where(t => !t.Revenue)).Select(t => new PCCostTransactionView(t));
             }
         }
@@ -65,7 +65,7 @@ namespace Sage.Accounting.ProjectCosting
             {
                 var data = CompanyStore.Data;
                 return data.PostedSalesEntries.Where(e => !string.IsNullOrEmpty(e.ProjectCode))
-                    .Select(e => new PCTransaction { ProjectCode = e.ProjectCode, Revenue = true, TransactionType = e.EntryType == 4 ? "Sales Invoice" : "Sales Credit Note", URN = e.URN, TransactionDate = e.InstrumentDate })
+                    .Select(e => new PCTransaction { ProjectCode = e.ProjectCode, Revenue = true, TransactionType = e.EntryType == Sage.Accounting.PurchaseLedger.PostedPurchaseAccountEntry.InvoiceType ? "Sales Invoice" : "Sales Credit Note", URN = e.URN, TransactionDate = e.InstrumentDate })
                     .Concat(data.ProjectTransactions.Where(t => t.Revenue)).Select(t => new PCRevenueTransactionView(t));
             }
         }
