@@ -23,6 +23,7 @@ namespace Tests
         [InlineData("1 NOSUCH 1001 u p", "SupplierNotFound")]
         [InlineData("1 CHR001 1002 u p", "Did not find Unauthorised URN 1002 for supplier CHR001")]
         [InlineData("1 CHR001 1003 u p", "Did not find the document in Sage")]
+        [InlineData("1 \"CHR001 \" 1003 u p", "Did not find the document in Sage")]
         public void ReportsEachCaseItCannotAuthorise(string args, string expected)
         {
             using (var run = new Run())

@@ -34,7 +34,7 @@ namespace V1Sage200AuthorisePLInvoice
 
                 Sage.Accounting.Application app = new Sage.Accounting.Application();
 
-                if (SageConnect(Co, SageUser, SagePassword))
+                if (SageConnect(app, Co, SageUser, SagePassword))
                 {
                     PurchaseAuthorisationCoordinator authorise = PurchaseAuthorisationCoordinatorFactory.Factory.CreateNew();
 
@@ -84,9 +84,9 @@ namespace V1Sage200AuthorisePLInvoice
                     }
                     else if (!authorise.SupplierTo.PLSupplierAccount.IsNull)
                     {
-                        Supplier supplier = SupplierFactory.Factory.Fetch(SupplierNum);
                         try
                         {
+                            Supplier supplier = SupplierFactory.Factory.Fetch(SupplierNum.Trim());
                             //dynamic view and not static view of posted Entries
                             PostedPurchaseAccountEntries postedEntries = (PostedPurchaseAccountEntries)supplier.SupplierAccount.PostedEntries;
 
@@ -135,14 +135,13 @@ namespace V1Sage200AuthorisePLInvoice
         /// <summary>
         /// Connects to a company in Sage 200 and makes it the active company.
         /// </summary>
+        /// <param name="app">The application that connects; the caller disconnects it.</param>
         /// <param name="CoId">The number of the company to connect to in Sage 200.</param>
         /// <param name="userName">The Sage user name.</param>
         /// <param name="Password">The Sage password.</param>
-        public static bool SageConnect(int CoId, string userName, string Password)
+        public static bool SageConnect(Sage.Accounting.Application app, int CoId, string userName, string Password)
         {
             string foundBusiness = "NotFound";
-
-            Sage.Accounting.Application app = new Sage.Accounting.Application();
 
             try
             {
