@@ -26,6 +26,7 @@ namespace Tests
 
         [Theory] // job 1: the view button with the ini's text, and the archive address of the row chosen (or the first)
         [InlineData("PLTransactionEnq row postedTransGrid 0", "PURCHASE_INVOICES&S0F=URN&S0O=EQ&S0V=1001&S1F=CO_CODE&S1O=EQ&S1V=1")]
+        [InlineData("PLTransactionEnq row postedTransGrid 0 tab transactionTabControl 1", "PURCHASE_INVOICES&S0F=URN&S0O=EQ&S0V=801&")]
         [InlineData("NominalTransactionEnq row currenttransactionsList 1", "PURCHASE_INVOICES&S0F=URN&S0O=EQ&S0V=1002&")]
         [InlineData("NominalTransactionEnq row historicaltransactionsList 0", "PURCHASE_INVOICES&S0F=URN&S0O=EQ&S0V=801&")]
         [InlineData("SupplierEnq", "SUPPLIER_DOCUMENTS&S0F=SUPPLIER_CODE&S0O=EQ&S0V=CHR001&")]
@@ -73,11 +74,13 @@ namespace Tests
         [InlineData("PurchaseInvoice save", "Purchase_Invoices", "1004")]
         [InlineData("PurchaseCreditNote click saveRetainButton", "Purchase_Invoices", "1004")]
         [InlineData("BatchPurchaseInvoice save", "Purchase_Invoice", "1004")]
+        [InlineData("BatchPurchaseCreditNote click saveRetainButton", "Purchase_Invoice", "1004")]
         [InlineData("PurchaseBatchTransactionManager save", "Purchase_Invoices", "1005")]
         [InlineData("SOPEnterNewOrderFull save", "Sales_Orders", "0000000004")]
         [InlineData("SOPEnterNewOrderRapid save save", "Sales_Orders", "0000000005")]
         [InlineData("SOPConfirmDespatch save", "Despatch_Notes", "0000000002")]
         [InlineData("PLTransactionEnq row postedTransGrid 1 click V1BarcodeButton", "Purchase_Invoices", "1002")]
+        [InlineData("PLTransactionEnq tab transactionTabControl 1 row historicalTransList 0 click V1BarcodeButton", "Purchase_Invoices", "801")]
         [InlineData("SOPAmendOrderDetails click V1BarcodeButton", "Sales_Orders", "0000000001")]
         [InlineData("SOPDespatchHistory click V1BarcodeButton", "Despatch_Notes", "0000000001")]
         public void BarcodeRequestIsWritten(string runs, string type, string number)
@@ -87,6 +90,18 @@ namespace Tests
                 foreach (string r in runs.Split('|')) run.Host(r);
                 string[] lines = run.Barcode(type, number);
                 Assert.Equal(new[] { type, number, "1", Path.Combine(run.Data, "company1.xml") }, lines.Take(4));
+            }
+        }
+
+        [Fact] // a view button with no right row to open says so
+        public void ViewButtonSaysWhatIsMissing()
+        {
+            using (var run = new ScreenRun())
+            {
+                Assert.Contains("message: Please select an Invoice or Credit Note in the Grid", run.Host("SalesTransactionEnq row postedTransGrid 1 select click V1ViewButton"));
+                string company = Path.Combine(run.Data, "company1.xml");
+                File.WriteAllText(company, Regex.Replace(File.ReadAllText(company), "<ArchivedPOPOrders>.*</ArchivedPOPOrders>", "", RegexOptions.Singleline));
+                Assert.Contains("message: No purchase order selected", run.Host("ViewPurchaseOrder tab tabControl 1 click V1ViewButton"));
             }
         }
 
@@ -140,7 +155,8 @@ namespace Tests
         [InlineData("[DbArchive]UseURL=DbWebQURL", Search + "PURCHASE_INVOICES&S0F=URN&S0O=EQ&S0V=1001&S1F=CO_CODE&S1O=EQ&S1V=1.")]
         [InlineData("[DbArchive]UseURL=drilldownerp", "http://localhost/DbWebQ/DrillDownErp.dll?DbQCMD=LOGIN&DbQUser=v1user&DbQPass=*****&DbQCMDNext=SEARCH&DOCID=PURCHASE_INVOICES&S0F=URN&S0O=EQ&S0V=1001&S1F=CO_CODE&S1O=EQ&S1V=1.")]
         [InlineData("[DbArchive]UseURL=", "http://localhost/RetrieveERP/AS/PURCHASE_INVOICES/CO_CODE%7C%7C~~%7C%7Cequals%7C%7C~~%7C%7C1/URN%7C%7C~~%7C%7Cequals%7C%7C~~%7C%7C1001.")]
-        [InlineData("[DbArchive]CompanyName=CO_NAME [DbArchive]DocDate=DOC_DATE", "&S1F=CO_CODE&S1O=EQ&S1V=1&S2F=CO_NAME&S2O=EQ&S2V=Sample Trading Ltd&S3F=DOC_DATE&S3O=EQ&S3V=02/11/26.")]
+        [InlineData("[DbArchive]UseURL= [DbArchive]CompanyCode=", "http://localhost/RetrieveERP/AS/PURCHASE_INVOICES/URN%7C%7C~~%7C%7Cequals%7C%7C~~%7C%7C1001.")]
+        [InlineData("[DbArchive]CompanyName=CO_NAME [DbArchive]DocDate=DOC_DATE", "&S1F=CO_CODE&S1O=EQ&S1V=1&S2F=CO_NAME&S2O=EQ&S2V=Sample+Trading+Ltd&S3F=DOC_DATE&S3O=EQ&S3V=02%2F11%2F26.")]
         [InlineData("[DbArchive]Archive_Tag=REFERENCE [DbArchive]Sage_Field=Reference", "&S0F=REFERENCE&S0O=EQ&S0V=INV-501&")]
         public void AddressTakesTheIniForm(string changes, string address)
         {

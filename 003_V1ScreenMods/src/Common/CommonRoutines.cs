@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
+using System.Net;
 
 namespace V1ScreenMods.Common
 {
@@ -128,10 +129,13 @@ namespace V1ScreenMods.Common
                     proc.StartInfo.CreateNoWindow = true;
                     proc.Start();
 
-                    // Standard output is read to the end before standard error; a program that
-                    // fills the error pipe first can stall here.
+                    // Standard error is read while standard output is read to the end, so a
+                    // program that fills the error pipe first cannot stall here.
+                    System.Threading.Tasks.Task<string> errorread = proc.StandardError.ReadToEndAsync();
                     string outputstr = proc.StandardOutput.ReadToEnd();
-                    string errorstr = proc.StandardError.ReadToEnd();
+                    string errorstr = errorread.Result;
+                    proc.WaitForExit();
+                    proc.Close();
                     if (Debug == "Y")
                     {
                         // Same arguments as the real call but with the password masked, so the log
@@ -317,8 +321,7 @@ namespace V1ScreenMods.Common
 
 
             //check if we have all the data we need
-            if (string.IsNullOrEmpty(QueryData.Fld1)) //we don't have the field name
-                if (string.IsNullOrEmpty(QueryData.Srch1)) //we don't have the search value
+            if (string.IsNullOrEmpty(QueryData.Fld1) || string.IsNullOrEmpty(QueryData.Srch1)) //we don't have the field name or the search value
                     CommonRoutines.DoMessage("Search value is empty", true, true); 
 
             // Nothing opens unless both the field name and the search value are non empty.
@@ -326,8 +329,10 @@ namespace V1ScreenMods.Common
                 if (QueryData.Fld1.Length > 0 && QueryData.Srch1.Length > 0)
                 {
 
-                    String DbWebQUser = CommonRoutines.GetIniValue("DbArchive", "DbWebQUser", CommonRoutines.GetIniPath());
-                    String DbWebQPassword = CommonRoutines.GetIniValue("DbArchive", "DbWebQPassword", CommonRoutines.GetIniPath());
+                    // Values in the address are URL-encoded, so an ampersand, hash or space stays
+                    // part of its value.
+                    String DbWebQUser = WebUtility.UrlEncode(CommonRoutines.GetIniValue("DbArchive", "DbWebQUser", CommonRoutines.GetIniPath()));
+                    String DbWebQPassword = WebUtility.UrlEncode(CommonRoutines.GetIniValue("DbArchive", "DbWebQPassword", CommonRoutines.GetIniPath()));
                     //use the field index from the ini file
                     string Co_Code_Index = CommonRoutines.GetIniValue("DbArchive", "CompanyCode", CommonRoutines.GetIniPath());
                     string Co_Name_Index = CommonRoutines.GetIniValue("DbArchive", "CompanyName", CommonRoutines.GetIniPath());
@@ -338,60 +343,60 @@ namespace V1ScreenMods.Common
                         Ret = CommonRoutines.GetIniValue("DbArchive", "DbWebQURL", CommonRoutines.GetIniPath());
                         // The main search is always slot 0; optional criteria take slots 1, 2 and
                         // so on in the order added.
-                        Ret = Ret + "?DbQCMD=LOGIN&DbQUser=" + DbWebQUser+"&DbQPass="+DbWebQPassword+"&DbQCMDNext=SEARCH&DOCID="+QueryData.ArchTable+ "&S0F=" + QueryData.Fld1 + "&S0O=EQ&S0V=" + QueryData.Srch1;
+                        Ret = Ret + "?DbQCMD=LOGIN&DbQUser=" + DbWebQUser+"&DbQPass="+DbWebQPassword+"&DbQCMDNext=SEARCH&DOCID="+QueryData.ArchTable+ "&S0F=" + QueryData.Fld1 + "&S0O=EQ&S0V=" + WebUtility.UrlEncode(QueryData.Srch1);
                         //insert other elements
                         if (!string.IsNullOrEmpty(Co_Code_Index))
                         {
                             count = count + 1;
                             // With CompanyCode and DocDate set but no CompanyName, the date
                             // becomes S2, since count only grows for criteria that are set.
-                            Ret = Ret + "&S" + count.ToString() + "F=" + Co_Code_Index + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + QueryData.Co_Code;
+                            Ret = Ret + "&S" + count.ToString() + "F=" + Co_Code_Index + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + WebUtility.UrlEncode(QueryData.Co_Code);
                         }
 
                         if (!string.IsNullOrEmpty(Co_Name_Index))
                         {
                             count = count + 1;
-                            Ret = Ret + "&S" + count.ToString() + "F=" + Co_Name_Index + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + QueryData.Co_Name;
+                            Ret = Ret + "&S" + count.ToString() + "F=" + Co_Name_Index + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + WebUtility.UrlEncode(QueryData.Co_Name);
                         }
 
                         if (!string.IsNullOrEmpty(DbDocDate))
                         {
                             count = count + 1;
-                            Ret = Ret + "&S" + count.ToString() + "F=" + DbDocDate + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + QueryData.DocDate;
+                            Ret = Ret + "&S" + count.ToString() + "F=" + DbDocDate + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + WebUtility.UrlEncode(QueryData.DocDate);
                         }
                         // Fld2 and Srch2 are added only when both are non null.
                         if (QueryData.Fld2 != null && QueryData.Srch2 != null)
                         {
                             count = count + 1;
-                            Ret = Ret + "&S" + count.ToString() + "F=" + QueryData.Fld2 + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + QueryData.Srch2;
+                            Ret = Ret + "&S" + count.ToString() + "F=" + QueryData.Fld2 + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + WebUtility.UrlEncode(QueryData.Srch2);
                         }
                     }
                     else if (UseURL.ToLower() == "drilldownerp")
                     {
                         Ret = CommonRoutines.GetIniValue("DbArchive", "DrillDownErp", CommonRoutines.GetIniPath());
-                        Ret = Ret + "?DbQCMD=LOGIN&DbQUser=" + DbWebQUser+"&DbQPass="+DbWebQPassword+"&DbQCMDNext=SEARCH&DOCID=" + QueryData.ArchTable + "&S0F=" + QueryData.Fld1 + "&S0O=EQ&S0V=" + QueryData.Srch1;
+                        Ret = Ret + "?DbQCMD=LOGIN&DbQUser=" + DbWebQUser+"&DbQPass="+DbWebQPassword+"&DbQCMDNext=SEARCH&DOCID=" + QueryData.ArchTable + "&S0F=" + QueryData.Fld1 + "&S0O=EQ&S0V=" + WebUtility.UrlEncode(QueryData.Srch1);
                         //insert other elements
                         if (!string.IsNullOrEmpty(Co_Code_Index))
                         {
                             count = count + 1;
-                            Ret = Ret + "&S" + count.ToString() + "F=" + Co_Code_Index + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + QueryData.Co_Code;
+                            Ret = Ret + "&S" + count.ToString() + "F=" + Co_Code_Index + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + WebUtility.UrlEncode(QueryData.Co_Code);
                         }
 
                         if (!string.IsNullOrEmpty(Co_Name_Index))
                         {
                             count = count + 1;
-                            Ret = Ret + "&S" + count.ToString() + "F=" + Co_Name_Index + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + QueryData.Co_Name;
+                            Ret = Ret + "&S" + count.ToString() + "F=" + Co_Name_Index + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + WebUtility.UrlEncode(QueryData.Co_Name);
                         }
 
                         if (!string.IsNullOrEmpty(DbDocDate))
                         {
                             count = count + 1;
-                            Ret = Ret + "&S" + count.ToString() + "F=" + DbDocDate + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + QueryData.DocDate;
+                            Ret = Ret + "&S" + count.ToString() + "F=" + DbDocDate + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + WebUtility.UrlEncode(QueryData.DocDate);
                         }
                         if (QueryData.Fld2 != null && QueryData.Srch2 != null)
                         {
                             count = count + 1;
-                            Ret = Ret + "&S" + count.ToString() + "F=" + QueryData.Fld2 + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + QueryData.Srch2;
+                            Ret = Ret + "&S" + count.ToString() + "F=" + QueryData.Fld2 + "&S" + count.ToString() + "O=EQ&S" + count.ToString() + "V=" + WebUtility.UrlEncode(QueryData.Srch2);
                         }
                     }
                     else
@@ -408,14 +413,14 @@ namespace V1ScreenMods.Common
                            Ret = Ret + Co_Code_Index + "%7C%7C~~%7C%7Cequals%7C%7C~~%7C%7C";
                         }
 
-                        if (QueryData.Co_Code != null && QueryData.Co_Code != null)
+                        if (!string.IsNullOrEmpty(Co_Code_Index) && QueryData.Co_Code != null)
                         {
-                            Ret = Ret + QueryData.Co_Code + "/";
+                            Ret = Ret + Uri.EscapeDataString(QueryData.Co_Code) + "/";
                         }
 
                         if (QueryData.Fld1 != "" && QueryData.Srch1 != null)
                         {
-                            Ret = Ret + QueryData.Fld1 + "%7C%7C~~%7C%7Cequals%7C%7C~~%7C%7C" + QueryData.Srch1;
+                            Ret = Ret + QueryData.Fld1 + "%7C%7C~~%7C%7Cequals%7C%7C~~%7C%7C" + Uri.EscapeDataString(QueryData.Srch1);
                         }
                     }
                     if (Debug == "Y")

@@ -75,7 +75,12 @@ namespace V1ScreenMods.POP
         {
             // Reads the focused row at press time, so the line viewed is whichever one currently
             // has focus.
-            GRNGridLine = GRNGrid.FocusedItem.DataSource as Sage.Accounting.POP.POPAmendReceiptReturnItem;
+            GRNGridLine = GRNGrid.FocusedItem?.DataSource as Sage.Accounting.POP.POPAmendReceiptReturnItem;
+            if (GRNGridLine == null)
+            {
+                V1ScreenMods.Common.CommonRoutines.DoMessage("No goods received note selected", true, true);
+                return;
+            }
             V1ScreenMods.Common.CommonRoutines.QueryData Q = new V1ScreenMods.Common.CommonRoutines.QueryData();
             // Searches the fixed GOODS_RECEIVED_NOTES table on GRN_NO rather than a table named in
             // the ini file.

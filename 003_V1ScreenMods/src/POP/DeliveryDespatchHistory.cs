@@ -74,6 +74,8 @@ namespace V1ScreenMods.POP
         }
         private void GRNList_Click(Object sender, System.EventArgs e)
         {
+            // A click outside the rows selects nothing.
+            if (GRNList.FocusedItem == null) return;
             // The grid has been clicked so should be selecting a line.
             V1ViewButton.Enabled = true;
             // Replaces the preselected first row with whichever row was clicked.

@@ -79,10 +79,10 @@ namespace V1ScreenMods.POP
         }
         private void TransList_Click(Object sender, System.EventArgs e)
         {
-            POPListLine = TransList.FocusedItem.DataSource as Sage.Accounting.POP.POPInvoiceCreditLine;
-            // The supplier is reached through the order line, so a line with no linked order
-            // return fails here.
-            supplier = POPListLine.POPOrderReturnLine.POPOrderReturn.Supplier;
+            POPListLine = TransList.FocusedItem?.DataSource as Sage.Accounting.POP.POPInvoiceCreditLine;
+            // The supplier is reached through the order line; a line with no linked order
+            // return leaves it unknown.
+            supplier = POPListLine?.POPOrderReturnLine?.POPOrderReturn.Supplier;
         }
         /// <summary>
         /// Shows the reason and returns false when no line or supplier is known; true means both
@@ -122,7 +122,7 @@ namespace V1ScreenMods.POP
                 if (TransList.Items.Count > 0)
                 {
                     POPListLine = TransList.Items[0].DataSource as POPInvoiceCreditLine;
-                    supplier = POPListLine.POPOrderReturnLine.POPOrderReturn.Supplier;
+                    supplier = POPListLine?.POPOrderReturnLine?.POPOrderReturn.Supplier;
  
                 } 
             }

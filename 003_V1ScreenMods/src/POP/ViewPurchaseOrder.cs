@@ -54,10 +54,11 @@ namespace V1ScreenMods.POP
         private void V1ViewButton_Click(Object sender, System.EventArgs e)
         {
             string Arch_Table = V1ScreenMods.Common.CommonRoutines.GetIniValue("DbArchive", "Purchase_Orders_Table", V1ScreenMods.Common.CommonRoutines.GetIniPath());
-            // A blank table name is reported, but the search still goes ahead afterwards.
+            // A blank table name is reported, and nothing is searched.
             if (Arch_Table.Length == 0)
             {
                 V1ScreenMods.Common.CommonRoutines.DoMessage("Ordedr Archive Table not specified in init file", true, true);
+                return;
             }
             // We are in a a tabbed control
             // Get the current or archived order item view.. 
@@ -71,12 +72,17 @@ namespace V1ScreenMods.POP
             // The list is looked up on every press because the tab on show may change between
             // presses.
             OrderList = ViewPOForm.FindControlByName("list").UnderlyingControl as Sage.ObjectStore.Controls.List;
+            if (OrderList.Items.Count == 0)
+            {
+                V1ScreenMods.Common.CommonRoutines.DoMessage("No purchase order selected", true, true);
+                return;
+            }
             if (CurrentTab.Text == "Current Orders")
             {
                 // Selected a focussed item
                 // If there is no focussed item then it is the first one on the list
                 POPOrderItemView PJM9;
-                // With no focused row the first row is used; an empty list throws here.
+                // With no focused row the first row is used.
                 if (OrderList.FocusedItem == null)
                 {
                     PJM9 = OrderList.Items[0].DataSource as POPOrderItemView;
@@ -84,6 +90,11 @@ namespace V1ScreenMods.POP
                 else
                 {
                     PJM9 = OrderList.FocusedItem.DataSource as POPOrderItemView;
+                }
+                if (PJM9 == null)
+                {
+                    V1ScreenMods.Common.CommonRoutines.DoMessage("No purchase order selected", true, true);
+                    return;
                 }
                 Q.ArchTable = Arch_Table;
                 Q.Co_Code = Co_Code;

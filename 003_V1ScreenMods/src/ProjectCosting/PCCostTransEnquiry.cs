@@ -53,7 +53,7 @@ namespace V1ScreenMods.ProjectCosting
         {
             // The last clicked row is kept and used by the view button until another row is
             // clicked.
-            this.ProjTranLine = this.ProjTranList.FocusedItem.DataSource as Sage.Accounting.ProjectCosting.PCCostTransactionView;
+            this.ProjTranLine = this.ProjTranList.FocusedItem?.DataSource as Sage.Accounting.ProjectCosting.PCCostTransactionView;
         }
         private void V1ViewButton_Click(object sender, EventArgs e)
         {

@@ -61,7 +61,7 @@ namespace V1ScreenMods.ProjectCosting
         {
             // Holds the last clicked row; it stays set until another row is clicked, even if the
             // list is refreshed.
-            ProjTranLine = ProjTranList.FocusedItem.DataSource as PCRevenueTransactionView;
+            ProjTranLine = ProjTranList.FocusedItem?.DataSource as PCRevenueTransactionView;
         }
         private void V1ViewButton_Click(Object sender, System.EventArgs e)
         {

@@ -40,9 +40,7 @@ namespace V1ScreenMods.PurchaseLedger
                 { 
                     this.cmdSave = Form.FindControlByName("saveButton");
                     this.cmdSave.Click += new EventHandler(this.cmdSave_Click);  //Register the event handler
-                    // Looks up "saveButton" a second time, so cmdSave_Click is attached twice to
-                    // the same button and runs twice on each save.
-                    this.cmdSaveRetain = Form.FindControlByName("saveButton");
+                    this.cmdSaveRetain = Form.FindControlByName("saveRetainButton");
                     this.cmdSaveRetain.Click += new EventHandler(this.cmdSave_Click);  //Register the event handler
                 }
             }

@@ -150,8 +150,8 @@ namespace V1ScreenMods.PurchaseLedger
             // The new instance is replaced at once by what GetPILine returns.
             CommonRoutines.PITranData PLTranLine = new CommonRoutines.PITranData(); ;
 
-            this.PLGridLine = this.postedTransGrid.FocusedItem.DataSource as PostedPurchaseAccountEntry;
-            this.PLGridLine2013 = this.postedTransGrid.FocusedItem.DataSource as Sage.Accounting.PurchaseLedger.Views.TransactionEnquiryView;
+            this.PLGridLine = this.postedTransGrid.FocusedItem?.DataSource as PostedPurchaseAccountEntry;
+            this.PLGridLine2013 = this.postedTransGrid.FocusedItem?.DataSource as Sage.Accounting.PurchaseLedger.Views.TransactionEnquiryView;
             // The historic line is cleared so that GetPILine reads from the current grid.
             this.PLHistLine = null;
             this.LineTranType = "Current";
@@ -197,7 +197,7 @@ namespace V1ScreenMods.PurchaseLedger
 
             // The current-grid lines are cleared so that a stale current selection does not win
             // over the historic row.
-            this.PLHistLine = this.HistoricTransList.FocusedItem.DataSource as ArchivedPurchaseAccountEntry;
+            this.PLHistLine = this.HistoricTransList.FocusedItem?.DataSource as ArchivedPurchaseAccountEntry;
             this.PLGridLine = null; 
             this.PLGridLine2013 = null;
 
@@ -318,7 +318,7 @@ namespace V1ScreenMods.PurchaseLedger
             {
                 Q.Fld1 = ArchiveTag;
                 // Chooses which transaction value is searched for in the archive field; any other
-                // setting shows a message and leaves the search value unset.
+                // setting shows a message and searches nothing.
                 switch (SageField)
                 {
                     case "URN":
@@ -332,7 +332,7 @@ namespace V1ScreenMods.PurchaseLedger
                         break;
                     default:
                         CommonRoutines.DoMessage("Sage field not set in the ini file.", true, true);
-                        break;
+                        return;
                 }
                 Q.Co_Name = Co_Name;
                 Q.ArchTable = PI_Table;
@@ -371,7 +371,7 @@ namespace V1ScreenMods.PurchaseLedger
                     break;
                 default:
                     CommonRoutines.DoMessage("Sage Field not set in the ini file. Barcode data undefined", true, true);
-                    break;
+                    return;
             }
 
             if (Barcode != null)
@@ -399,32 +399,35 @@ namespace V1ScreenMods.PurchaseLedger
 
             if (LineTranType == "Current")
             {
+                this.PLHistLine = null;
                 if (this.postedTransGrid.Items.Count != 0)
                 {
-                    this.PLGridLine2013 = this.postedTransGrid.FocusedItem.DataSource as Sage.Accounting.PurchaseLedger.Views.TransactionEnquiryView;
-                    this.PLGridLine = this.postedTransGrid.FocusedItem.DataSource as PostedPurchaseAccountEntry;
+                    this.PLGridLine2013 = this.postedTransGrid.FocusedItem?.DataSource as Sage.Accounting.PurchaseLedger.Views.TransactionEnquiryView;
+                    this.PLGridLine = this.postedTransGrid.FocusedItem?.DataSource as PostedPurchaseAccountEntry;
 
                 }
             }
             else if (LineTranType == "Historic")
             {
+                // A line from the current grid is not the historic line asked for.
+                this.PLGridLine2013 = null;
+                this.PLGridLine = null;
                 if (this.HistoricTransList.Items.Count != 0)
                 {
-                    this.PLHistLine = this.HistoricTransList.FocusedItem.DataSource as ArchivedPurchaseAccountEntry;
+                    this.PLHistLine = this.HistoricTransList.FocusedItem?.DataSource as ArchivedPurchaseAccountEntry;
                 }
             }
             else System.Windows.Forms.MessageBox.Show("LineTranType is not Historic, but not Current");
             // If neither grid gave a line, the first current row is used, so the buttons follow
-            // the top line when nothing has focus.
-            if (this.PLGridLine2013 == null && this.PLHistLine == null)
+            // the top line when nothing has focus; an empty historic list gives no line.
+            if (this.PLGridLine2013 == null && this.PLHistLine == null && LineTranType != "Historic")
             {
                 if (this.postedTransGrid.Items.Count > 0)
                 {
                     this.PLGridLine2013 = this.postedTransGrid.Items[0].DataSource as Sage.Accounting.PurchaseLedger.Views.TransactionEnquiryView;
                 }
             }
-            // Only the current-grid view type is copied into the result; a historic selection
-            // alone returns an empty PITranData with a null line type.
+            // The current-grid line is copied into the result, else the historic one.
             if (this.PLGridLine2013 != null)
             {
                 PLTranLine.line_Type = this.PLGridLine2013.EntryTypeString; 
@@ -432,6 +435,14 @@ namespace V1ScreenMods.PurchaseLedger
                 PLTranLine.URN = this.PLGridLine2013.URN.ToString();
                 PLTranLine.Reference = this.PLGridLine2013.InstrumentNo;
                 PLTranLine.SecondReference = this.PLGridLine2013.SecondReferenceNo;
+            }
+            else if (this.PLHistLine != null)
+            {
+                PLTranLine.line_Type = this.PLHistLine.EntryTypeString;
+                PLTranLine.DocDate = this.PLHistLine.InstrumentDate.ToString("dd/MM/yy");
+                PLTranLine.URN = this.PLHistLine.URN.ToString();
+                PLTranLine.Reference = this.PLHistLine.InstrumentNo;
+                PLTranLine.SecondReference = this.PLHistLine.SecondReferenceNo;
             }
             return PLTranLine;
 

@@ -23,6 +23,8 @@ namespace V1ScreenMods.PurchaseLedger
         private string EntryType;
 
         private MessageService ms = null;
+        /// <summary>The handler of the form opened last; a new form's replaces it.</summary>
+        private static MessageHandler subscribed;
 
         public PurchaseBatchTransactionManager(AmendableForm form)
         {
@@ -30,7 +32,9 @@ namespace V1ScreenMods.PurchaseLedger
             batchList = PLBatchform.FindControlByName("batchHeadersList").UnderlyingControl as Sage.ObjectStore.Controls.List;
 
             ms = MessageService.GetInstance();
-            ms.Subscribe(PurchaseLedgerMessageSource.BatchItemCommittedSource, BatchItemCommittedSource);
+            if (subscribed != null) ms.Unsubscribe(PurchaseLedgerMessageSource.BatchItemCommittedSource, subscribed);
+            subscribed = BatchItemCommittedSource;
+            ms.Subscribe(PurchaseLedgerMessageSource.BatchItemCommittedSource, subscribed);
         }
 
         /// <summary>

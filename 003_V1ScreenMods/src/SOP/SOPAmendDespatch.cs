@@ -82,7 +82,7 @@ namespace V1ScreenMods.SOP
         }
         private void DespatchAmendList_Click(object sender, EventArgs e)
         {
-            ItemView = DespatchAmendList.FocusedItem.DataSource as SOPDespatchReceiptItemView;
+            ItemView = DespatchAmendList.FocusedItem?.DataSource as SOPDespatchReceiptItemView;
 
         }
         //

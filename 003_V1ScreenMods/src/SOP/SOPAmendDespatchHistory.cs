@@ -72,9 +72,8 @@ namespace V1ScreenMods.SOP
         }
         private void DespatchAmendHistoryGrid_Click(object sender, EventArgs e)
         {
-            // FocusedItem is read without a null check, so a click that leaves no focused row
-            // would throw here.
-            DespatchAmendItem = DespatchAmendHistoryGrid.FocusedItem.DataSource as SOPAmendDespatchItem;
+            // A click that leaves no focused row leaves nothing selected.
+            DespatchAmendItem = DespatchAmendHistoryGrid.FocusedItem?.DataSource as SOPAmendDespatchItem;
 
         }
         //

@@ -70,8 +70,7 @@ namespace V1ScreenMods.SOP
                    docDatePicker = (Sage.ObjectStore.Controls.DatePicker)(AmendForm.FindControlByName("documentDatePicker")).UnderlyingControl;
                    orderNoMaskedTextBox = (Sage.Common.Controls.MaskedTextBox)(AmendForm.FindControlByName("orderNoMaskedTextBox")).UnderlyingControl;
                    orderNoMaskedTextBox.TextChanged += new EventHandler(orderNoMaskedTextBox_TextChanged);
-                   // Until the text or date changes, both cached values stay null and the
-                   // drill-down searches with nulls.
+                   // The view button also reads both values again when pressed.
                    docDatePicker.DateChanged += new EventHandler(docDatePicker_DateChanged);
                 }
 
@@ -132,6 +131,10 @@ namespace V1ScreenMods.SOP
 
         private void V1ViewButton_Click(object sender, EventArgs e)
         {
+            // The order shown now is read again, as no change event fires when it kept the
+            // text box's or date picker's earlier value.
+            orderNoMaskedTextBox_TextChanged(sender, e);
+            docDatePicker_DateChanged(sender, e);
             CommonRoutines.QueryData QryData = new CommonRoutines.QueryData();
             QryData.Co_Code = Co_Code;
             QryData.ArchTable = "Sales_Orders";

@@ -113,7 +113,7 @@ namespace V1ScreenMods.SOP
         }
         private void DespatchList_Click(object sender, EventArgs e)
         {
-            ItemView = DespatchList.FocusedItem.DataSource as SOPOrderDespatchReceiptItemView;
+            ItemView = DespatchList.FocusedItem?.DataSource as SOPOrderDespatchReceiptItemView;
     
         }
         //

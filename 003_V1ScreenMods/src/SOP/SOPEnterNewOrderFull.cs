@@ -28,6 +28,9 @@ namespace V1ScreenMods.SOP
         /// Has the SOPOrderReturn type but is first filled from BoundObjects[0] as SOPOrder.
         /// </summary>
         SOPOrderReturn SOPOrder; 
+
+        /// <summary>The handler of the form opened last; a new form's replaces it.</summary>
+        static MessageHandler subscribed;
         
         public SOPEnterNewOrderFull(AmendableForm Form)
         {
@@ -42,8 +45,9 @@ namespace V1ScreenMods.SOP
                     // Same global subscription as on the rapid entry form; if both forms load,
                     // each handler prints its own barcode.
                     MessageService m = MessageService.GetInstance();
-                    m.Subscribe(SOPLedgerMessageSource.DocumentNumberAssignedSource,
-                    new MessageHandler(OrderPostSource));
+                    if (subscribed != null) m.Unsubscribe(SOPLedgerMessageSource.DocumentNumberAssignedSource, subscribed);
+                    subscribed = new MessageHandler(OrderPostSource);
+                    m.Subscribe(SOPLedgerMessageSource.DocumentNumberAssignedSource, subscribed);
                 }
 
             return;

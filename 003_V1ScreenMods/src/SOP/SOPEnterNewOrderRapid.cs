@@ -26,6 +26,9 @@ namespace V1ScreenMods.SOP
         /// Prints the order barcode once a new order has been given its document number.
         /// </summary>
         AmendableForm form = null;
+
+        /// <summary>The handler of the form opened last; a new form's replaces it.</summary>
+        static MessageHandler subscribed;
      
         public SOPEnterNewOrderRapid(AmendableForm _form)
         {
@@ -37,9 +40,10 @@ namespace V1ScreenMods.SOP
                 {
                     MessageService m = MessageService.GetInstance();
                     // This subscription is to the global message service, not to this form, so it
-                    // is not removed when the form closes.
-                    m.Subscribe(SOPLedgerMessageSource.DocumentNumberAssignedSource,
-                    new MessageHandler(OrderPostSource));
+                    // is not removed when the form closes; the next form opened replaces it.
+                    if (subscribed != null) m.Unsubscribe(SOPLedgerMessageSource.DocumentNumberAssignedSource, subscribed);
+                    subscribed = new MessageHandler(OrderPostSource);
+                    m.Subscribe(SOPLedgerMessageSource.DocumentNumberAssignedSource, subscribed);
                 }
 
             return;

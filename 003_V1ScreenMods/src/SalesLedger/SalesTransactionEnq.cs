@@ -114,17 +114,18 @@ namespace V1ScreenMods.SalesLedger
         {
             SalesTranCoord = e.BusinessObject as Sage.Accounting.SalesLedger.TransactionEnquiryCoordinator;
             Customer = SalesTranCoord.Customer;
+            // The row remembered was the previous customer's.
+            SalesTranGridLine = null;
             if (Customer == null)
                 CommonRoutines.DoMessage("Customer is null", true, true);
         }
 
         /// <summary>
-        /// Records the clicked row; clicking outside a row leaves FocusedItem null and this line
-        /// throws.
+        /// Records the clicked row; clicking outside a row leaves no row selected.
         /// </summary>
         private void PostedTransGrid_Click(object sender, EventArgs e)
         {
-            SalesTranGridLine = PostedTransGrid.FocusedItem.DataSource as TransactionEnquiryView;
+            SalesTranGridLine = PostedTransGrid.FocusedItem?.DataSource as TransactionEnquiryView;
         }
         /// <summary>
         /// Shows one message and returns false unless a customer is set and the remembered row is

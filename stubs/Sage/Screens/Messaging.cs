@@ -42,6 +42,11 @@ namespace Sage.Common.Messaging
             subscribers.Add(new KeyValuePair<MessageSource, MessageHandler>(source, handler));
         }
 
+        public void Unsubscribe(MessageSource source, MessageHandler handler)
+        {
+            subscribers.RemoveAll(s => s.Key == source && s.Value == handler);
+        }
+
         /// <summary>Sends a message to each subscriber of its source and returns their responses.</summary>
         internal List<Response> Publish(MessageSource source, object sender)
         {

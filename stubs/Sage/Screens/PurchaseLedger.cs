@@ -40,7 +40,9 @@ namespace Sage.Accounting.PurchaseLedger
         public string SupplierReference { get; set; }
         public long EntryType { get; set; }
         public string InstrumentNo { get; set; }
+        public string SecondReferenceNo { get; set; }
         public DateTime InstrumentDate { get; set; }
+        public string EntryTypeString { get { return EntryTypes.Text(EntryType); } }
     }
 
     public class PostedPurchaseAccountEntriesFactory
