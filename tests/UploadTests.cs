@@ -133,6 +133,8 @@ namespace Tests
                         Assert.True(run.Appears(Path.Combine(run.Dir, "processed", "first.xml")));
                         run.Xml("watch/second.xml", "credit", ">7500<", ">7999<");
                         Assert.True(run.Appears(Path.Combine(run.Dir, "failed", "second.xml")));
+                        // the service keeps no handle on a file it has uploaded
+                        Assert.DoesNotContain("first.xml", run.Start("ls", "-l /proc/" + service.Id + "/fd").StandardOutput.ReadToEnd());
                     }
                     finally { service.Kill(); }
                 }

@@ -145,8 +145,8 @@ namespace V1Sage200InvoiceUpload.V1Interface
 		public static List<NominalItem> NominalList(V1XMLData V1XMLData, Sage.Accounting.Application app)
 		{
 			List<NominalItem> NomItems = new List<NominalItem>();
-			// If a nominal specification cannot be created, the error is logged and the list holds
-			// only the lines before it, so the invoice may be posted short.
+			// If a nominal specification cannot be created, the error is logged and passed on, so
+			// that no invoice is posted short of a line.
 			try
 			{
 				foreach (NonPOPNominalLine line in V1XMLData.NomLine)
@@ -162,6 +162,7 @@ namespace V1Sage200InvoiceUpload.V1Interface
 			catch (Exception ex)
 			{
                 Log.LogMessage(Log.ExceptionToString(ex, IniValues.LogLevel));
+                throw;
 			}
 			return NomItems; ;
 		}
@@ -177,16 +178,19 @@ namespace V1Sage200InvoiceUpload.V1Interface
 
 			try
 			{
-				// FileShare.None fails while any other handle is open. A missing file also raises
-				// an IOException (FileNotFoundException), so it counts as locked.
+				// FileShare.None fails while any other handle is open.
 				stream = file.Open(FileMode.Open, FileAccess.ReadWrite, FileShare.None);
+			}
+			catch (FileNotFoundException)
+			{
+				// a missing file (already processed) is not locked: the caller's existence check reports it
+				return false;
 			}
 			catch (IOException)
 			{
 				//the file is unavailable because it is:
 				//still being written to
 				//or being processed by another thread
-				//or does not exist (has already been processed)
 				return true;
 			}
 			finally
@@ -275,7 +279,7 @@ namespace V1Sage200InvoiceUpload.V1Interface
 
 				XmlReaderSettings settings;
 				// The same wait with no timeout as in ReadXMLFile. It can block forever on a file
-				// that stays locked or has been removed.
+				// that stays locked; a removed file ends it.
 				while (FileIsLocked)
 				{
 					FileInfo file = new FileInfo(XMLFile);
@@ -388,7 +392,7 @@ namespace V1Sage200InvoiceUpload.V1Interface
 				bool FileIsLocked = true;
 
 				// Waits with no delay and no timeout until the file can be opened for exclusive
-				// read and write. A file that stays locked, or is missing, keeps this loop
+				// read and write, or is missing. A file that stays locked keeps this loop
 				// running.
 				while (FileIsLocked)
 				{
@@ -402,8 +406,8 @@ namespace V1Sage200InvoiceUpload.V1Interface
 				JALVERIA.Exchange_Rate = 1.0M;
 				// The file is decoded as ISO-8859-9 whatever its XML declaration says. The reader
 				// is created before the existence check, so a missing file throws here, outside
-				// the try block.
-				XmlReader reader = XmlReader.Create(new StreamReader(XMLFile, Encoding.GetEncoding("ISO-8859-9")));
+				// the try block. Closing the reader closes the file.
+				XmlReader reader = XmlReader.Create(new StreamReader(XMLFile, Encoding.GetEncoding("ISO-8859-9")), new XmlReaderSettings { CloseInput = true });
 				if (!File.Exists(XMLFile))
 				{
 					Log.LogMessage("File " + XMLFile + "Not Found");
