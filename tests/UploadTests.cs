@@ -107,6 +107,18 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void PostsAProjectLineToTheCostItemOfItsProject()
+        {
+            using (var run = new Upload())
+            {
+                string file = Path.Combine(run.Data, "company1.xml");
+                File.WriteAllText(file, File.ReadAllText(file).Replace("</ProjectCostItems>", "<PCProjectCostItem PCProjectItemID=\"11\" Code=\"EQP\" ProjectCode=\"P002\" /></ProjectCostItems>"));
+                Assert.Contains("SAGEURN=1004", run.Post(run.Xml("invoice.xml", "invoice", ">P001<", ">P002<")));
+                Assert.Contains("Code=\"P002/EQP\"", run.Company(1));
+            }
+        }
+
         [Theory]
         [InlineData("DbArchive_Write_Port=31418", "DbArchive_Write_Port=abc", "suser spass auser apass {ini}", "Port-number ('abc') must be numeric")]
         [InlineData("", "", "suser spass auser apass none.ini", "Ini file none.ini does not exist")]

@@ -194,9 +194,13 @@ public static class PLHelper
                     ThesePCProjItems.Query.Filters.Add(new Filter("PCProjectItemID", ibpi.ItemId));
                     ThesePCProjItems.Find();
                     if (ThesePCProjItems.Count == 0) { throw new Exception("Did not find project items for " + ibpi.ItemId.ToString()); }
-                    // Unlike the credit path, the invoice path takes the first cost item for the
-                    // ItemId without checking that it belongs to the project.
-                    PCProjectCostItem ThisCostItem = ThesePCProjItems[0];
+                    // As on the credit path, only a cost item belonging to the named project is
+                    // used. If none matches, the line is not counted and the count check below
+                    // stops the posting.
+                    PCProjectCostItem ThisCostItem = null;
+                    foreach (PCProjectCostItem CostItem in ThesePCProjItems)
+                        if (CostItem.GetProject().Code == ibpi.ProjectCode) { ThisCostItem = CostItem; break; }
+                    if (ThisCostItem == null) continue;
                     Console.WriteLine("Code " + ItemIndex.ToString() + " = " + ThisCostItem.Title + ":" + ThisCostItem.GetProject().Code + ":" + ThisCostItem.GetProject().PCProjectItemID.ToString() + ":");
                     ItemIndex = ItemIndex + 1;
                     AnalysisItem.Project = (PCProject)ThisProjectItem;
