@@ -32,6 +32,7 @@ namespace Tests
                 Assert.Contains("SAGEURN=1004", run.Post(run.Xml("pop.xml", "pop-invoice")));
                 string company = run.Company(1);
                 Assert.Contains("Code=\"5000--\" Amount=\"300.00\"", company);
+                Assert.Contains("Code=\"5000--\" Amount=\"0.00\"", company);
                 Assert.Contains("Code=\"P001/MAT\" Amount=\"0\" Goods=\"20.00\" Quantity=\"5\"", company);
                 Assert.Contains("0000A5\t1\t1004\tINV-504\tCHR001\tOK", run.Archive);
                 Assert.Equal("1004", run.Exe("V1Sage200AuthorisePLInvoice.exe", "1 CHR001 1004 u p").Trim());

@@ -550,8 +550,8 @@ namespace V1Sage200InvoiceUpload.Upload
                                             {
 
                                                 // Compares the line's nominal specification ID with
-                                                // the analysis item's own InstanceID.
-                                                if (popMatchInvCredCoordinator.InvCredItems[i].LineNominalSpecification.InstanceID == tradingNotificationInstrument.NominalAnalysisItems[j].InstanceID)
+                                                // that of the analysis item's specification.
+                                                if (popMatchInvCredCoordinator.InvCredItems[i].LineNominalSpecification.InstanceID == tradingNotificationInstrument.NominalAnalysisItems[j].NominalSpecification.InstanceID)
                                                 {
                                                     tradingNotificationInstrument.NominalAnalysisItems[j].Amount = tradingNotificationInstrument.NominalAnalysisItems[j].Amount - itemline.Value;
                                                 }

@@ -132,7 +132,7 @@ namespace Sage.Accounting.TradeLedger
     {
         internal NominalAnalysisItem Add(NominalSpecification spec, decimal amount)
         {
-            var item = new NominalAnalysisItem(spec.InstanceID) { NominalSpecification = spec, Amount = amount };
+            var item = new NominalAnalysisItem { NominalSpecification = spec, Amount = amount };
             items.Add(item);
             return item;
         }
@@ -142,8 +142,6 @@ namespace Sage.Accounting.TradeLedger
     {
         private static long lastInstance = 1000000;
         public NominalAnalysisItem() { InstanceID = ++lastInstance; }
-        /// <summary>A line made from an order line carries the id of that line's nominal code.</summary>
-        internal NominalAnalysisItem(long instanceId) { InstanceID = instanceId; }
 
         public long InstanceID { get; private set; }
         public NominalSpecification NominalSpecification { get; set; }
