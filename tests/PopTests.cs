@@ -40,10 +40,12 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void AddsTheAdditionalChargeToTheMatchedInvoice()
+        [Theory]
+        [InlineData("Order")]
+        [InlineData("Project")]
+        public void AddsTheAdditionalChargeToTheMatchedInvoice(string nominals)
         {
-            using (var run = new Upload())
+            using (var run = new Upload("Nominals=Order", "Nominals=" + nominals))
             {
                 Assert.Contains("SAGEURN=1004", run.Post(run.Xml("pop.xml", "pop-invoice", "<AddCharge>0<", "<AddCharge>25<")));
                 Assert.Contains("Code=\"5000--\" Amount=\"25\"", run.Company(1));

@@ -513,8 +513,9 @@ namespace V1Sage200InvoiceUpload.Upload
             {
                 // Pairs the snapshot's nominal items with the match flags by index. This assumes
                 // each posted nominal line corresponds to one matched order item in the same
-                // order. Only the first nominal line with an equal specification is reduced.
-                if (OrderHasProject[it])
+                // order; lines added after them (additional charge, balancing) have no flag and
+                // no project. Only the first nominal line with an equal specification is reduced.
+                if (it < OrderHasProject.Count && OrderHasProject[it])
                 {
                     for (int i = 0; i < Instrument.NominalAnalysisItems.Count; i++)
                     {
