@@ -161,6 +161,8 @@ namespace Tests
                 string exe = Path.Combine(Run.Bin, Upload.Exe002);
                 Assert.Contains("[SC] CreateService SUCCESS", run.Exe(Upload.Exe002, "-install V1Test -u auser -p apass -g suser -r spass -i \"" + run.Ini + "\""));
                 Assert.Contains("BinPath=\"" + exe + "\" -start", File.ReadAllText(Path.Combine(run.Dir, "services.txt")));
+                foreach (string values in Directory.GetFiles(Path.Combine(run.Dir, "registry"), "*", SearchOption.AllDirectories))
+                    Assert.DoesNotMatch("apass|spass", File.ReadAllText(values));
 
                 string lockFile = Path.Combine(run.Dir, "service.lock");
                 run.Start("mono-service", "-l:\"" + lockFile + "\" \"" + exe + "\" -start").WaitForExit();
@@ -168,6 +170,7 @@ namespace Tests
                 {
                     run.Xml("watch/dropped.xml", "invoice");
                     Assert.True(run.Appears(Path.Combine(run.Dir, "processed", "dropped.xml")));
+                    Assert.Contains("0000A2\t1\t1004", run.Archive);
                 }
                 finally { Process.GetProcessById(int.Parse(File.ReadAllText(lockFile).Trim())).Kill(); }
 

@@ -6,6 +6,7 @@ using Sage.Accounting;
 using Sage.Accounting.PurchaseLedger;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Security.Cryptography;
 using V1Sage200InvoiceUpload.Sage200;
 using V1Sage200InvoiceUpload.Upload;
 using V1Sage200InvoiceUpload.Feedback;
@@ -426,7 +427,8 @@ namespace V1Sage200InvoiceUpload
         /// <summary>
         /// Writes install or debug settings under HKLM, which needs administrator rights. Only some
         /// of the parameters are stored; the log, folder, port and level values are not written. A
-        /// failure is logged and not rethrown.
+        /// failure is logged and not rethrown. The passwords are stored encrypted with the
+        /// machine's data protection key, which the service decrypts whatever account it runs as.
         /// </summary>
         private static void SaveSettings(string Log, string V1Location, string SageUser,
             string SagePassword, string DbCsQuery, string ArchServer, string ArchWritePort,
@@ -442,11 +444,11 @@ namespace V1Sage200InvoiceUpload
                 Registry.SetValue(keyName, "UploadIniFile", iniFile);
                 Registry.SetValue(keyName, "ArchServer", ArchServer);
                 Registry.SetValue(keyName, "ArchUser", ArchUser);
-                Registry.SetValue(keyName, "ArchPassword", ArchPassword);
+                Registry.SetValue(keyName, "ArchPassword", Protect(ArchPassword));
                 Registry.SetValue(keyName, "DbCsQuery", DbCsQuery);
 
                 Registry.SetValue(keyName, "SageUser", SageUser);
-                Registry.SetValue(keyName, "SagePassword", SagePassword);
+                Registry.SetValue(keyName, "SagePassword", Protect(SagePassword));
 
                 Registry.SetValue(keyName, "QueryFlag", QueryFlag);
             }
@@ -461,6 +463,16 @@ namespace V1Sage200InvoiceUpload
 
 
 
+
+        private static string Protect(string Password)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(Password), null, DataProtectionScope.LocalMachine));
+        }
+
+        private static string Unprotect(string Stored)
+        {
+            return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Stored), null, DataProtectionScope.LocalMachine));
+        }
 
         /// <summary>
         /// Prints the three supported invocation forms.
@@ -494,10 +506,10 @@ namespace V1Sage200InvoiceUpload
                 Params.iniFile = Registry.GetValue(keyName, "UploadIniFile", "").ToString();
 
                 Params.ArchUser = Registry.GetValue(keyName, "ArchUser", "").ToString();
-                Params.ArchPass = Registry.GetValue(keyName, "ArchPassword", "").ToString();
+                Params.ArchPass = Unprotect(Registry.GetValue(keyName, "ArchPassword", "").ToString());
 
                 Params.SageUser = Registry.GetValue(keyName, "SageUser", "").ToString();
-                Params.SagePassword = Registry.GetValue(keyName, "SagePassword", "").ToString();
+                Params.SagePassword = Unprotect(Registry.GetValue(keyName, "SagePassword", "").ToString());
             }
             catch (Exception e)
             {
