@@ -153,11 +153,11 @@ namespace V1Sage200InvoiceUpload.Feedback
             }
             int level = Convert.ToInt16(Level);
 
-            // Level 0 or below shows only the message. Above 0 the type is shown instead of the
+            // Level 0 or below shows only the message. Above 0 the type is shown before the
             // message, and level 2 adds the source, 3 the stack trace, and 4 or more recurses into
             // inner exceptions.
             if (level > 0)
-                sb.AppendFormat("Exception Found:\n{0}Type: {1}", indent, e.GetType().FullName);
+                sb.AppendFormat("Exception Found:\n{0}Type: {1}\n{0}Message: {2}", indent, e.GetType().FullName, e.Message);
             else
                 sb.AppendFormat("\n{0}Message: {1}", indent, e.Message);
 

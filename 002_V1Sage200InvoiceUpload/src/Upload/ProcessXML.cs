@@ -46,7 +46,7 @@ namespace V1Sage200InvoiceUpload.Upload
                 Sage200.Sage200.GetApplication();
                 // Connected is set again from SageApp after GetApplication. If it is false the
                 // whole posting block is skipped, UrnString stays null, and the move step below
-                // throws on UrnString.ToString(), which is only logged.
+                // files the XML as failed.
                 Connected = SageApp.Sage200App != null;
                 if (Connected)
                 {
@@ -137,7 +137,7 @@ namespace V1Sage200InvoiceUpload.Upload
                 }
                 if (moveIt)
                 {
-                    if (!string.IsNullOrEmpty(UrnString.ToString()))
+                    if (!string.IsNullOrEmpty(UrnString))
                         
                     {
                         long UrnValue;
@@ -217,6 +217,7 @@ namespace V1Sage200InvoiceUpload.Upload
                 // once the child fills the redirected output pipe.
                 PrintedOut = cmqq.StandardOutput.ReadToEnd();
                 cmqq.WaitForExit();
+                cmqq.Dispose();
 
                 if (Convert.ToInt16(IniValues.LogLevel) > 0)
                 {
@@ -235,6 +236,7 @@ namespace V1Sage200InvoiceUpload.Upload
                 cmq.Start();
                 PrintedOut = cmq.StandardOutput.ReadToEnd();
                 cmq.WaitForExit();
+                cmq.Dispose();
 
                 if (Convert.ToInt16(IniValues.LogLevel) > 0)
                 {
