@@ -190,10 +190,9 @@ namespace V1Sage200InvoiceUpload
                         string uploadfile = argv[0];
 
                         // Setting the Log FILENAME to have upload file name first Part + ".log"
-                        Log.LogfileName = uploadfile.Remove(uploadfile.LastIndexOf(".")) + ".log";
+                        Log.LogfileName = Path.ChangeExtension(uploadfile, ".log");
                         // The log name is derived before the existence check, so it is set even
-                        // when the file is missing. A name with no "." makes LastIndexOf return
-                        // -1, and Remove then throws.
+                        // when the file is missing. A name with no extension gets ".log" added.
                         if (!File.Exists(uploadfile))
                         {
                             Console.WriteLine("Upload file does not exist");
@@ -321,14 +320,13 @@ namespace V1Sage200InvoiceUpload
                 if (warehouseStockItemView == null)
                 {
                     popstandLine.DeliveryDirectFromSupplier = true;
+                    // set the delivery address
+                    SetStandardItemDeliveryAddress(popstandLine);
                 }
                 else
                 {
                     popstandLine.WarehouseItem = warehouseStockItemView.WarehouseItem;
                 }
-
-                // set the delivery address
-                SetStandardItemDeliveryAddress(popstandLine);
 
                 // set the item unit
                 Sage.Accounting.Stock.StockItemUnit stockItemUnit = GetStockItemUnit(stockItem, "1 Pack");
@@ -359,7 +357,7 @@ namespace V1Sage200InvoiceUpload
 
         /// <summary>
         /// Fills a direct-delivery client address on the line. This sets DeliveryDirectFromSupplier
-        /// to true every time, which overrides any warehouse choice made just before the call.
+        /// to true every time, so it is called only for a line with no warehouse.
         /// </summary>
         private static void SetStandardItemDeliveryAddress(POPStandardItemLine popStandardItemLine)
         {
