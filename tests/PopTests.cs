@@ -32,6 +32,7 @@ namespace Tests
                 Assert.Contains("SAGEURN=1004", run.Post(run.Xml("pop.xml", "pop-invoice")));
                 string company = run.Company(1);
                 Assert.Contains("Code=\"5000--\" Amount=\"300.00\"", company);
+                Assert.Contains("Code=\"5000--\" Amount=\"0.00\"", company);
                 Assert.Contains("Code=\"P001/MAT\" Amount=\"0\" Goods=\"20.00\" Quantity=\"5\"", company);
                 Assert.Contains("0000A5\t1\t1004\tINV-504\tCHR001\tOK", run.Archive);
                 Assert.Equal("1004", run.Exe("V1Sage200AuthorisePLInvoice.exe", "1 CHR001 1004 u p").Trim());
@@ -39,10 +40,12 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void AddsTheAdditionalChargeToTheMatchedInvoice()
+        [Theory]
+        [InlineData("Order")]
+        [InlineData("Project")]
+        public void AddsTheAdditionalChargeToTheMatchedInvoice(string nominals)
         {
-            using (var run = new Upload())
+            using (var run = new Upload("Nominals=Order", "Nominals=" + nominals))
             {
                 Assert.Contains("SAGEURN=1004", run.Post(run.Xml("pop.xml", "pop-invoice", "<AddCharge>0<", "<AddCharge>25<")));
                 Assert.Contains("Code=\"5000--\" Amount=\"25\"", run.Company(1));

@@ -107,6 +107,18 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void PostsAProjectLineToTheCostItemOfItsProject()
+        {
+            using (var run = new Upload())
+            {
+                string file = Path.Combine(run.Data, "company1.xml");
+                File.WriteAllText(file, File.ReadAllText(file).Replace("</ProjectCostItems>", "<PCProjectCostItem PCProjectItemID=\"11\" Code=\"EQP\" ProjectCode=\"P002\" /></ProjectCostItems>"));
+                Assert.Contains("SAGEURN=1004", run.Post(run.Xml("invoice.xml", "invoice", ">P001<", ">P002<")));
+                Assert.Contains("Code=\"P002/EQP\"", run.Company(1));
+            }
+        }
+
         [Theory]
         [InlineData("DbArchive_Write_Port=31418", "DbArchive_Write_Port=abc", "suser spass auser apass {ini}", "Port-number ('abc') must be numeric")]
         [InlineData("", "", "suser spass auser apass none.ini", "Ini file none.ini does not exist")]
@@ -133,6 +145,8 @@ namespace Tests
                         Assert.True(run.Appears(Path.Combine(run.Dir, "processed", "first.xml")));
                         run.Xml("watch/second.xml", "credit", ">7500<", ">7999<");
                         Assert.True(run.Appears(Path.Combine(run.Dir, "failed", "second.xml")));
+                        // the service keeps no handle on a file it has uploaded
+                        Assert.DoesNotContain("first.xml", run.Start("ls", "-l /proc/" + service.Id + "/fd").StandardOutput.ReadToEnd());
                     }
                     finally { service.Kill(); }
                 }
@@ -147,6 +161,8 @@ namespace Tests
                 string exe = Path.Combine(Run.Bin, Upload.Exe002);
                 Assert.Contains("[SC] CreateService SUCCESS", run.Exe(Upload.Exe002, "-install V1Test -u auser -p apass -g suser -r spass -i \"" + run.Ini + "\""));
                 Assert.Contains("BinPath=\"" + exe + "\" -start", File.ReadAllText(Path.Combine(run.Dir, "services.txt")));
+                foreach (string values in Directory.GetFiles(Path.Combine(run.Dir, "registry"), "*", SearchOption.AllDirectories))
+                    Assert.DoesNotMatch("apass|spass", File.ReadAllText(values));
 
                 string lockFile = Path.Combine(run.Dir, "service.lock");
                 run.Start("mono-service", "-l:\"" + lockFile + "\" \"" + exe + "\" -start").WaitForExit();
@@ -154,6 +170,7 @@ namespace Tests
                 {
                     run.Xml("watch/dropped.xml", "invoice");
                     Assert.True(run.Appears(Path.Combine(run.Dir, "processed", "dropped.xml")));
+                    Assert.Contains("0000A2\t1\t1004", run.Archive);
                 }
                 finally { Process.GetProcessById(int.Parse(File.ReadAllText(lockFile).Trim())).Kill(); }
 
