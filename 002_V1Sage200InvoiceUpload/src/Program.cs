@@ -469,7 +469,10 @@ namespace V1Sage200InvoiceUpload
 
         private static string Unprotect(string Stored)
         {
-            return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Stored), null, DataProtectionScope.LocalMachine));
+            // A password that an earlier install wrote unencrypted is read as it stands.
+            try { return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Stored), null, DataProtectionScope.LocalMachine)); }
+            catch (FormatException) { return Stored; }
+            catch (CryptographicException) { return Stored; }
         }
 
         /// <summary>
