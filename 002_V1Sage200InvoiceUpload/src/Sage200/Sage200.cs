@@ -48,11 +48,11 @@ namespace V1Sage200InvoiceUpload.Sage200
         /// </summary>
         public static Application SageConnect(string userName, string Password)
         {
-            Sage.Accounting.Application SageApp = new Sage.Accounting.Application();
+            Sage.Accounting.Application app = new Sage.Accounting.Application();
 
             try
             {
-                SageApp.Connect();
+                app.Connect();
             }
             catch (Exception ex)
             {
@@ -60,7 +60,7 @@ namespace V1Sage200InvoiceUpload.Sage200
                 Log.LogMessage("Sage 200 login failed :" + ex.Message + " :" + (ex.InnerException != null ? ex.InnerException.ToString() : string.Empty));
                 return null;
             }
-            return SageApp;
+            return app;
         }
 
         public static void CompanyConnect(Application application, int CoId)
@@ -123,8 +123,8 @@ namespace V1Sage200InvoiceUpload.Sage200
                 e.Query.Filters.Add(new Sage.ObjectStore.Filter("InstrumentNo", InvNumber));
                 e.Query.Filters.Add(new Sage.ObjectStore.Filter("DocumentGrossValue", GrossAmount));
                 // Throws FormatException on an unparsable date; nothing here catches it.
-                System.DateTime d3 = Convert.ToDateTime(InvDate, culture);
-                e.Query.Filters.Add(new Sage.ObjectStore.Filter("InstrumentDate", d3));
+                System.DateTime invoiceDate = Convert.ToDateTime(InvDate, culture);
+                e.Query.Filters.Add(new Sage.ObjectStore.Filter("InstrumentDate", invoiceDate));
                 e.Find();
                 Sage.Accounting.PurchaseLedger.PostedPurchaseAccountEntry entry = e.First;
                 return entry;

@@ -78,33 +78,33 @@ public static class PLHelper
         PCProjectItem ThisProjectItem;
         PCProjectCostAnalysisItem AnalysisItem;
 
-        foreach (V1Sage200InvoiceUpload.TempObjects.ProjectItem ibpi in V1ProjItems)
+        foreach (V1Sage200InvoiceUpload.TempObjects.ProjectItem V1ProjItem in V1ProjItems)
         {
             AnalysisItem = (PCProjectCostAnalysisItem)ProjectCoordinator.ProjectAnalysisItems.AddNew();
-            var ThisProject = PCProjectFactory.Factory.Fetch(ibpi.ProjectCode);
+            var ThisProject = PCProjectFactory.Factory.Fetch(V1ProjItem.ProjectCode);
             if (ThisProject == null) 
             {
-                throw new Exception("Did not find the project " + ibpi.ProjectCode);
+                throw new Exception("Did not find the project " + V1ProjItem.ProjectCode);
             }
             // The project is fetched a second time here, and this copy is the one cast to
             // PCProject for the analysis line.
-            ThisProjectItem = PCProjectFactory.Factory.Fetch(ibpi.ProjectCode);
+            ThisProjectItem = PCProjectFactory.Factory.Fetch(V1ProjItem.ProjectCode);
             PCProjectCostItems ThesePCProjItems = PCProjectCostItemsFactory.Factory.CreateNew();
-            ThesePCProjItems.Query.Filters.Add(new Filter("PCProjectItemID", ibpi.ItemId));
+            ThesePCProjItems.Query.Filters.Add(new Filter("PCProjectItemID", V1ProjItem.ItemId));
             ThesePCProjItems.Find();
-            if (ThesePCProjItems.Count == 0) { throw new Exception("Did not find any project items " + ibpi.ItemId.ToString()); }
+            if (ThesePCProjItems.Count == 0) { throw new Exception("Did not find any project items " + V1ProjItem.ItemId.ToString()); }
             // Only a cost item belonging to the named project counts toward counter. If none
             // matches, the analysis line is left added but unset, and the count check below stops
             // the posting.
             foreach (PCProjectCostItem ThisCostItem in ThesePCProjItems)
             {
-                if (ThisCostItem.GetProject().Code == ibpi.ProjectCode)
+                if (ThisCostItem.GetProject().Code == V1ProjItem.ProjectCode)
                 {
                     AnalysisItem.Project = (PCProject)ThisProjectItem;
                     AnalysisItem.ProjectCostItem = ThisCostItem;
-                    AnalysisItem.Quantity = ibpi.ProjectQty;
-                    AnalysisItem.GoodsValue = ibpi.ProjectAmount;
-                    AnalysisItem.TaxCode = TaxCodeFactory.Factory.FetchTaxCodeWithCode(Convert.ToInt16(ibpi.ProjectTaxCode));
+                    AnalysisItem.Quantity = V1ProjItem.ProjectQty;
+                    AnalysisItem.GoodsValue = V1ProjItem.ProjectAmount;
+                    AnalysisItem.TaxCode = TaxCodeFactory.Factory.FetchTaxCodeWithCode(Convert.ToInt16(V1ProjItem.ProjectTaxCode));
                     AnalysisItem.Validate();
                     counter = counter + 1;
                     break;
@@ -179,35 +179,35 @@ public static class PLHelper
                 PCProjectItem ThisProjectItem;
                 PCProjectCostAnalysisItem AnalysisItem;
 
-                foreach (V1Sage200InvoiceUpload.TempObjects.ProjectItem ibpi in V1ProjItems)
+                foreach (V1Sage200InvoiceUpload.TempObjects.ProjectItem V1ProjItem in V1ProjItems)
                 {
                     AnalysisItem = (PCProjectCostAnalysisItem)ProjectCoordinator.ProjectAnalysisItems.AddNew();
-                    var ThisProject = PCProjectFactory.Factory.Fetch(ibpi.ProjectCode);
+                    var ThisProject = PCProjectFactory.Factory.Fetch(V1ProjItem.ProjectCode);
                     if (ThisProject == null)
                     {
-                        throw new Exception("Did not find the project " + ibpi.ProjectCode);
+                        throw new Exception("Did not find the project " + V1ProjItem.ProjectCode);
                     }
-                    Console.WriteLine("About to get the items where ItemID = " + ibpi.ItemId.ToString());
+                    Console.WriteLine("About to get the items where ItemID = " + V1ProjItem.ItemId.ToString());
 
-                    ThisProjectItem = PCProjectFactory.Factory.Fetch(ibpi.ProjectCode);
+                    ThisProjectItem = PCProjectFactory.Factory.Fetch(V1ProjItem.ProjectCode);
                     PCProjectCostItems ThesePCProjItems = PCProjectCostItemsFactory.Factory.CreateNew();
-                    ThesePCProjItems.Query.Filters.Add(new Filter("PCProjectItemID", ibpi.ItemId));
+                    ThesePCProjItems.Query.Filters.Add(new Filter("PCProjectItemID", V1ProjItem.ItemId));
                     ThesePCProjItems.Find();
-                    if (ThesePCProjItems.Count == 0) { throw new Exception("Did not find project items for " + ibpi.ItemId.ToString()); }
+                    if (ThesePCProjItems.Count == 0) { throw new Exception("Did not find project items for " + V1ProjItem.ItemId.ToString()); }
                     // As on the credit path, only a cost item belonging to the named project is
                     // used. If none matches, the line is not counted and the count check below
                     // stops the posting.
                     PCProjectCostItem ThisCostItem = null;
                     foreach (PCProjectCostItem CostItem in ThesePCProjItems)
-                        if (CostItem.GetProject().Code == ibpi.ProjectCode) { ThisCostItem = CostItem; break; }
+                        if (CostItem.GetProject().Code == V1ProjItem.ProjectCode) { ThisCostItem = CostItem; break; }
                     if (ThisCostItem == null) continue;
                     Console.WriteLine("Code " + ItemIndex.ToString() + " = " + ThisCostItem.Title + ":" + ThisCostItem.GetProject().Code + ":" + ThisCostItem.GetProject().PCProjectItemID.ToString() + ":");
                     ItemIndex = ItemIndex + 1;
                     AnalysisItem.Project = (PCProject)ThisProjectItem;
                     AnalysisItem.ProjectCostItem = ThisCostItem;
-                    AnalysisItem.Quantity = ibpi.ProjectQty;
-                    AnalysisItem.GoodsValue = ibpi.ProjectAmount;
-                    AnalysisItem.TaxCode = TaxCodeFactory.Factory.FetchTaxCodeWithCode(Convert.ToInt16(ibpi.ProjectTaxCode));
+                    AnalysisItem.Quantity = V1ProjItem.ProjectQty;
+                    AnalysisItem.GoodsValue = V1ProjItem.ProjectAmount;
+                    AnalysisItem.TaxCode = TaxCodeFactory.Factory.FetchTaxCodeWithCode(Convert.ToInt16(V1ProjItem.ProjectTaxCode));
                     AnalysisItem.Validate();
                     Counter = Counter + 1;
                 }

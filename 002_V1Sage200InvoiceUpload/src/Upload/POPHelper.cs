@@ -322,7 +322,7 @@ namespace V1Sage200InvoiceUpload.Upload
                     // analysis as posted. RestoreNominals and DecreaseProjNominals both work from
                     // this snapshot, so it must be taken before the project analysis changes the
                     // instrument.
-                    BupNominals(tradingNotificationInstrument, OrderNomItems);
+                    BackupNominals(tradingNotificationInstrument, OrderNomItems);
 
                     if (ProjDataLines.Count() > 0)
                        {
@@ -396,7 +396,7 @@ namespace V1Sage200InvoiceUpload.Upload
             return false;
     }
 
-        private static void BupNominals(TradingNotificationInstrument Instrument, List<NominalItem> ONomItems)
+        private static void BackupNominals(TradingNotificationInstrument Instrument, List<NominalItem> ONomItems)
         {
             // The static list is always cleared, whatever is passed in. The copy goes to
             // ONomItems, so passing OrderNomItems is what makes this a refresh.
@@ -576,29 +576,29 @@ namespace V1Sage200InvoiceUpload.Upload
 
         private static bool alreadyPosted(Supplier Supplier, V1XMLData V1XMLData)
         {
-            PostedPurchaseAccountEntries PSSAE;
+            PostedPurchaseAccountEntries postedEntries;
 
 
             //Check if already posted.
-            PSSAE = (PostedPurchaseAccountEntries)Supplier.SupplierAccount.PostedEntries;
+            postedEntries = (PostedPurchaseAccountEntries)Supplier.SupplierAccount.PostedEntries;
             // Filters to entry type 4 with this instrument number, then narrows further by gross
             // value and date before the second Find. The first Find result is replaced by the
             // second.
-            PSSAE.Query.Filters.Add(new Filter("EntryType", 4L));
-            PSSAE.Query.Filters.Add(new Filter("InstrumentNo", V1XMLData.InvCredNumber));
-            PSSAE.Find();
+            postedEntries.Query.Filters.Add(new Filter("EntryType", 4L));
+            postedEntries.Query.Filters.Add(new Filter("InstrumentNo", V1XMLData.InvCredNumber));
+            postedEntries.Find();
 
             // The gross value is the captured goods plus the additional charge plus tax, the same
             // parts posted as net and tax above.
-            PSSAE.Query.Filters.Add(new Filter("DocumentGrossValue", V1XMLData.InvCredGoodsValue + V1XMLData.AddCharge + V1XMLData.InvCredTaxValue));
+            postedEntries.Query.Filters.Add(new Filter("DocumentGrossValue", V1XMLData.InvCredGoodsValue + V1XMLData.AddCharge + V1XMLData.InvCredTaxValue));
             CultureInfo culture = new CultureInfo("en-GB");
             DateTime transaction_date = Convert.ToDateTime(V1XMLData.InvCredDate, culture);
-            PSSAE.Query.Filters.Add(new Filter("InstrumentDate", transaction_date));
-            PSSAE.Find();
+            postedEntries.Query.Filters.Add(new Filter("InstrumentDate", transaction_date));
+            postedEntries.Find();
 
 
-            PostedPurchaseAccountEntry PSSAEnt = PSSAE.First;
-            if (PSSAEnt == null)
+            PostedPurchaseAccountEntry postedEntry = postedEntries.First;
+            if (postedEntry == null)
             {
                 return false;
             }

@@ -206,18 +206,18 @@ namespace V1Sage200InvoiceUpload.Upload
                 if (SageURN.Length == 0) SageURN = " ";
                 cmdArgs = cmdArgs + " -a URN -b " + QuoteArg(SageURN);
 
-                Process cmqq = new Process();
-                cmqq.StartInfo.FileName = IniValues.DbCsQuery;
-                cmqq.StartInfo.Arguments = cmdArgs;
-                cmqq.StartInfo.UseShellExecute = false;
-                cmqq.StartInfo.WorkingDirectory = IniValues.V1Folder;
-                cmqq.StartInfo.RedirectStandardOutput = true;
-                cmqq.Start();
+                Process urnUpdate = new Process();
+                urnUpdate.StartInfo.FileName = IniValues.DbCsQuery;
+                urnUpdate.StartInfo.Arguments = cmdArgs;
+                urnUpdate.StartInfo.UseShellExecute = false;
+                urnUpdate.StartInfo.WorkingDirectory = IniValues.V1Folder;
+                urnUpdate.StartInfo.RedirectStandardOutput = true;
+                urnUpdate.Start();
                 // All output is read before WaitForExit, because waiting first can block for good
                 // once the child fills the redirected output pipe.
-                PrintedOut = cmqq.StandardOutput.ReadToEnd();
-                cmqq.WaitForExit();
-                cmqq.Dispose();
+                PrintedOut = urnUpdate.StandardOutput.ReadToEnd();
+                urnUpdate.WaitForExit();
+                urnUpdate.Dispose();
 
                 if (Convert.ToInt16(IniValues.LogLevel) > 0)
                 {
@@ -227,16 +227,16 @@ namespace V1Sage200InvoiceUpload.Upload
                 cmdArgs = "  -s " + IniValues.ArchServer + " -o " + IniValues.ArchWritePort + " -u " + Params.ArchUser + " -p " + Params.ArchPass + " -d " + IniValues.ArchTable +
                                 " -f blob  -v " + QuoteArg(BlobId) + " -a V1_Status -b " + QuoteArg(Status);
 
-                Process cmq = new Process();
-                cmq.StartInfo.FileName = IniValues.DbCsQuery;
-                cmq.StartInfo.Arguments = cmdArgs;
-                cmq.StartInfo.UseShellExecute = false;
-                cmq.StartInfo.RedirectStandardOutput = true;
-                cmq.StartInfo.WorkingDirectory = IniValues.V1Folder;
-                cmq.Start();
-                PrintedOut = cmq.StandardOutput.ReadToEnd();
-                cmq.WaitForExit();
-                cmq.Dispose();
+                Process statusUpdate = new Process();
+                statusUpdate.StartInfo.FileName = IniValues.DbCsQuery;
+                statusUpdate.StartInfo.Arguments = cmdArgs;
+                statusUpdate.StartInfo.UseShellExecute = false;
+                statusUpdate.StartInfo.RedirectStandardOutput = true;
+                statusUpdate.StartInfo.WorkingDirectory = IniValues.V1Folder;
+                statusUpdate.Start();
+                PrintedOut = statusUpdate.StandardOutput.ReadToEnd();
+                statusUpdate.WaitForExit();
+                statusUpdate.Dispose();
 
                 if (Convert.ToInt16(IniValues.LogLevel) > 0)
                 {

@@ -309,7 +309,7 @@ namespace V1ScreenMods.Common
         /// Builds the archive address in one of three formats chosen by the UseURL setting and
         /// opens it with the default handler.
         /// </summary>
-        public static void V1ImageDrillDown3(QueryData QueryData)
+        public static void V1ImageDrillDown(QueryData QueryData)
         {
             int count = 0;
             String Ret;

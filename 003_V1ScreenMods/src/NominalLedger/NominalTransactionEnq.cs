@@ -153,7 +153,7 @@ namespace V1ScreenMods.NominalLedger
                         Querydata.ArchTable = V1_PI_DessTable;
                         Querydata.Co_Code = Co_Code;
                         Querydata.Co_Name = Co_Name;
-                        global::V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown3(Querydata);
+                        global::V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown(Querydata);
                     }
                 }
             }

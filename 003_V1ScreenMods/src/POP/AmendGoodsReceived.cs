@@ -89,7 +89,7 @@ namespace V1ScreenMods.POP
             Q.Fld1 = "GRN_NO";
             Q.Srch1 = GRNGridLine.GRNDocumentNo;
             Q.DocDate = GRNGridLine.DocumentDate.ToString("dd/MM/yy");
-            V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown3(Q);
+            V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown(Q);
         }
     }
 }

@@ -68,7 +68,7 @@ namespace V1ScreenMods.POP
             Q.Fld1 = "DOCUMENT_NO";
             Q.Srch1 = PopOrder.DocumentNo;
             Q.DocDate = PopOrder.DocumentDate.ToString("dd/MM/yy");
-            V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown3(Q);
+            V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown(Q);
         }
     }
 }

@@ -91,7 +91,7 @@ namespace V1ScreenMods.POP
             Q.Srch1 = pjm2.DocumentNo;
             // Unlike the other screens no DocDate is set, so the search runs on the GRN number
             // alone.
-            V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown3(Q);
+            V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown(Q);
         }
     }
 }

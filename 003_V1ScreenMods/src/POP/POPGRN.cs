@@ -18,7 +18,7 @@ namespace V1ScreenMods.POP
     {
         private AmendableControl GRNcmdSave;
         private AmendableForm GRNForm;
-        private POPReceiptReturnAdjustment formdata0;
+        private POPReceiptReturnAdjustment ReceiptAdjustment;
 
 
         public POPGRN(AmendableForm Form)
@@ -38,8 +38,8 @@ namespace V1ScreenMods.POP
         private void GRNcmdSave_Click(Object sender, System.EventArgs e)
         {
             // The receipt is taken from the first bound object on this form.
-            formdata0 = ((ArrayList)GRNForm.BoundObjects)[0] as POPReceiptReturnAdjustment;
-            string GrnNO = formdata0.AdjustmentGRNNo;
+            ReceiptAdjustment = ((ArrayList)GRNForm.BoundObjects)[0] as POPReceiptReturnAdjustment;
+            string GrnNO = ReceiptAdjustment.AdjustmentGRNNo;
             V1ScreenMods.Common.CommonRoutines.V1BarcodePrint("GRNs", GrnNO);
         }
     }

@@ -139,7 +139,7 @@ namespace V1ScreenMods.POP
                 // equal document numbers raised by different suppliers.
                 Q.Srch2 = supplier.SourceReference;
                 Q.DocDate = POPListLine.InvoiceCreditDate.ToString("dd/MM/yy");
-                V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown3(Q);
+                V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown(Q);
             }
         }
     }

@@ -72,7 +72,7 @@ namespace V1ScreenMods.POP
             // The order date is passed as two digit day, month and year text alongside the
             // document number.
             Q.DocDate = PopOrder.DocumentDate.ToString("dd/MM/yy");
-            V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown3(Q);
+            V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown(Q);
 
         }
     }

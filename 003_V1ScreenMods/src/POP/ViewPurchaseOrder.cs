@@ -124,7 +124,7 @@ namespace V1ScreenMods.POP
                 Q.Srch1 = PJM8.DocumentNo;
                 Q.DocDate = PJM8.DocumentDate.ToString("dd/MM/yy");
             }
-            V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown3(Q);
+            V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown(Q);
 
         }
     }

@@ -84,7 +84,7 @@ namespace V1ScreenMods.ProjectCosting
                     Q.Srch1 = this.ProjTranLine.URN.ToString();
                     Q.DocDate = this.ProjTranLine.TransactionDate.ToString("dd/MM/yy");
 
-                    CommonRoutines.V1ImageDrillDown3(Q);
+                    CommonRoutines.V1ImageDrillDown(Q);
                 }
                 else
                 {

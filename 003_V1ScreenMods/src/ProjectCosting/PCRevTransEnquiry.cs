@@ -86,7 +86,7 @@ namespace V1ScreenMods.ProjectCosting
                     // Dates are passed as two digit day, month and year text, for example 5 March
                     // 2024 becomes "05/03/24".
                     Q.DocDate = ProjTranLine.TransactionDate.ToString("dd/MM/yy");
-                    V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown3(Q);
+                    V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown(Q);
                 }
                 else
                 {

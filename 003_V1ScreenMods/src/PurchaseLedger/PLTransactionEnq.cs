@@ -339,7 +339,7 @@ namespace V1ScreenMods.PurchaseLedger
                 Q.Co_Code = Co_Code;
                 // The date is sent as dd/MM/yy text, for example "05/03/24".
                 Q.DocDate = PLTranLine.DocDate;
-                CommonRoutines.V1ImageDrillDown3(Q);
+                CommonRoutines.V1ImageDrillDown(Q);
             }
         }
 

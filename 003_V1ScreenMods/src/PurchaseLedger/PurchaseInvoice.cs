@@ -59,7 +59,7 @@ namespace V1ScreenMods.PurchaseLedger
 
         private void cmdSave_Click(object sender, EventArgs e)
         {
-            long URNPlus;
+            long SavedURN;
             string V1DocDate;
             PostedPurchaseAccountEntries outEntries = null;
 
@@ -68,19 +68,19 @@ namespace V1ScreenMods.PurchaseLedger
                 PIInst = PLInvForm.BoundObjects[0] as PurchaseInvoiceInstrument;
                 // One is taken off the instrument's URN before printing, e.g. a URN of 1045 prints
                 // 1044; the batch path prints the URN unchanged.
-                URNPlus = PIInst.PostingReference.URN - 1;
-                URN = URNPlus.ToString();
+                SavedURN = PIInst.PostingReference.URN - 1;
+                URN = SavedURN.ToString();
                 // The fetched entries are not used; only the URN string reaches the print call.
-                outEntries = PostedPurchaseAccountEntriesFactory.Factory.FetchEntriesWithURNAndDate(URNPlus, PIInst.InstrumentDate);
+                outEntries = PostedPurchaseAccountEntriesFactory.Factory.FetchEntriesWithURNAndDate(SavedURN, PIInst.InstrumentDate);
                 V1DocDate = PIInst.InstrumentDate.ToString();
 				}
 			else
 				{
 				PCrInst = PLInvForm.BoundObjects[0] as PurchaseCreditNoteInstrument;
-                URNPlus = PCrInst.PostingReference.URN - 1;
-                URN = URNPlus.ToString();
+                SavedURN = PCrInst.PostingReference.URN - 1;
+                URN = SavedURN.ToString();
                 V1DocDate = PCrInst.InstrumentDate.ToString();
-                outEntries = PostedPurchaseAccountEntriesFactory.Factory.FetchEntriesWithURNAndDate(URNPlus, PCrInst.InstrumentDate);
+                outEntries = PostedPurchaseAccountEntriesFactory.Factory.FetchEntriesWithURNAndDate(SavedURN, PCrInst.InstrumentDate);
 			}
             // Invoices and credit notes both print against the Purchase_Invoices archive.
             CommonRoutines.V1BarcodePrint("Purchase_Invoices", URN);

@@ -90,7 +90,7 @@ namespace V1ScreenMods.PurchaseLedger
             // supplier's SourceReference.
             Q.Fld1 = "SUPPLIER_CODE";
             Q.Srch1 = glen.ToString();
-            CommonRoutines.V1ImageDrillDown3(Q);
+            CommonRoutines.V1ImageDrillDown(Q);
         }
     }
 }

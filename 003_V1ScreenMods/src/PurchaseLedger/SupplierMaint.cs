@@ -88,7 +88,7 @@ namespace V1ScreenMods.PurchaseLedger
             Q.Fld1 = "SUPPLIER_CODE";
             Q.Srch1 = glen.ToString();
 
-            CommonRoutines.V1ImageDrillDown3(Q);
+            CommonRoutines.V1ImageDrillDown(Q);
         }
     }
 }

@@ -77,7 +77,7 @@ namespace V1ScreenMods.SOP
             // customers are not matched.
             QryData.Srch2 = SOPDespatchReceipt.SOPOrder.Customer.CustomerAccountNumber;
 
-            CommonRoutines.V1ImageDrillDown3(QryData);
+            CommonRoutines.V1ImageDrillDown(QryData);
 
         }
 

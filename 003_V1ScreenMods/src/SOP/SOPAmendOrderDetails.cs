@@ -98,16 +98,16 @@ namespace V1ScreenMods.SOP
         }
         private void V1BarcodeButton_Click(object sender, EventArgs e)
         {
-            String VarChar20 ="";
+            String OrderNo ="";
             SOPOrderReturn = AmendForm.BoundObjects[1] as SOPOrderReturn;
-            VarChar20 = SOPOrderReturn.DocumentNo;
+            OrderNo = SOPOrderReturn.DocumentNo;
 
             // A null document number does nothing at all; only an empty one shows the message.
-            if (VarChar20 != null)
+            if (OrderNo != null)
             {
-                if (VarChar20.Length > 0)
+                if (OrderNo.Length > 0)
                 {
-                    CommonRoutines.V1BarcodePrint("Sales_Orders", VarChar20);
+                    CommonRoutines.V1BarcodePrint("Sales_Orders", OrderNo);
                 }
                 else
                 {
@@ -142,7 +142,7 @@ namespace V1ScreenMods.SOP
             QryData.Srch1 = OrderNostring;
             QryData.DocDate = DocDateString;
 
-            CommonRoutines.V1ImageDrillDown3(QryData);
+            CommonRoutines.V1ImageDrillDown(QryData);
         }
 
   }

@@ -73,7 +73,7 @@ namespace V1ScreenMods.SOP
             QryData.Srch1 = OrderObject.DocumentNo;
             // Two-digit year format, e.g. "07/03/24", to match the archive search.
             QryData.DocDate = OrderObject.DocumentDate.ToString("dd/MM/yy");
-            CommonRoutines.V1ImageDrillDown3(QryData);
+            CommonRoutines.V1ImageDrillDown(QryData);
         }
 
 

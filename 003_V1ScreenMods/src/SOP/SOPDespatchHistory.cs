@@ -141,8 +141,8 @@ namespace V1ScreenMods.SOP
             }
             // DespatchReceiptNo is used as it stands as the barcode value for the Despatch_Notes
             // document type.
-            string VarChar20 = ItemView.DespatchReceiptNo;
-            CommonRoutines.V1BarcodePrint("Despatch_Notes", VarChar20);
+            string DespatchNo = ItemView.DespatchReceiptNo;
+            CommonRoutines.V1BarcodePrint("Despatch_Notes", DespatchNo);
             return;
 
  

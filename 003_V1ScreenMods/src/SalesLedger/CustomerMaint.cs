@@ -100,7 +100,7 @@ namespace V1ScreenMods.SalesLedger
                 Fld1 = "Customer_Code",
                 Srch1 = V1SourceRef.ToString()
             };
-            CommonRoutines.V1ImageDrillDown3(Qry);
+            CommonRoutines.V1ImageDrillDown(Qry);
         }
     }
 }

@@ -102,7 +102,7 @@ namespace V1ScreenMods.SalesLedger
                     Srch1 = SalesTranGridLine.InstrumentNo,
                     DocDate = SalesTranGridLine.InstrumentDate.ToString("dd/MM/yy")
                 };
-                CommonRoutines.V1ImageDrillDown3(Qry);
+                CommonRoutines.V1ImageDrillDown(Qry);
             }
         }
 
