@@ -566,7 +566,7 @@ namespace V1Sage200InvoiceUpload
         public static string GetIniValue(string Section, string Key, string iniPath)
         {
             StringBuilder temp = new StringBuilder(255);
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, iniPath.Trim());
+            GetPrivateProfileString(Section, Key, "", temp, 255, iniPath.Trim());
             return temp.ToString();
 
             

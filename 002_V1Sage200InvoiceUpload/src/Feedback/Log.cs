@@ -143,10 +143,6 @@ namespace V1Sage200InvoiceUpload.Feedback
             {
                 Level = "9";
             }
-            if (Level == null)
-            {
-                Level = "9";
-            }
             if (Level == "")
             {
                 Level = "9";

@@ -126,8 +126,7 @@ namespace V1Sage200InvoiceUpload.Sage200
                 System.DateTime invoiceDate = Convert.ToDateTime(InvDate, culture);
                 e.Query.Filters.Add(new Sage.ObjectStore.Filter("InstrumentDate", invoiceDate));
                 e.Find();
-                Sage.Accounting.PurchaseLedger.PostedPurchaseAccountEntry entry = e.First;
-                return entry;
+                return e.First;
             }
         }
     }

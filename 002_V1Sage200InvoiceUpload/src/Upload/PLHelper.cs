@@ -222,8 +222,7 @@ public static class PLHelper
                 Invoice.Queried = IniValues.QueryFlag;
                 Invoice.Update();
                 Trans.Commit();
-                long PostedUrn = Invoice.ActualPostedAccountEntry.URN;
-                return PostedUrn.ToString();
+                return Invoice.ActualPostedAccountEntry.URN.ToString();
             }
         }
         else

@@ -59,7 +59,6 @@ namespace V1Sage200InvoiceUpload.Upload
             decimal net_changes = 0m;
             decimal tax_changes = 0m;
             CultureInfo culture = new CultureInfo("en-GB");
-             IFormatProvider format = System.Threading.Thread.CurrentThread.CurrentCulture;
 
             Log.AddLog("Assign header Data");
             POPMatchInvCredCoordinator popMatchInvCredCoordinator = new POPMatchInvCredCoordinator();
@@ -129,7 +128,7 @@ namespace V1Sage200InvoiceUpload.Upload
                     // A captured line can claim only one invoiceable item. IsTaken is set to "Y"
                     // once the line is matched, so a second order line with the same document and
                     // item code moves on to the next captured line.
-                    if (XMLTranLine.OrderNo == itemLine.DocumentNo && XMLTranLine.ItemCode.Trim() == orditemcode.ToString().Trim() && (XMLTranLine.IsTaken == null || XMLTranLine.IsTaken == ""))
+                    if (XMLTranLine.OrderNo == itemLine.DocumentNo && XMLTranLine.ItemCode.Trim() == orditemcode.Trim() && (XMLTranLine.IsTaken == null || XMLTranLine.IsTaken == ""))
                     {
                     
                         Log.AddLog("XML Order NO. " + XMLTranLine.OrderNo + "XMLTranLine line " + XMLTranLine.LineNo.Trim() + " XML Order line Item Code " + XMLTranLine.ItemCode + " Description " + XMLTranLine.ItemDescription);
@@ -297,13 +296,11 @@ namespace V1Sage200InvoiceUpload.Upload
                             decimal tax = tradingNotificationInstrument.CoreTaxValue;
                             decimal net = tradingNotificationInstrument.NetValue;
                             decimal NewTaxValue = (tax * net) / shouldbe;
-                            decimal NewTotal = net + NewTaxValue;
                             decimal diff = net - shouldbe;
                             tradingNotificationInstrument.TaxValue = NewTaxValue;
 
                             if (tradingNotificationInstrument.NominalAnalysisItems.Count > 0)
                             {
-                                NominalAnalysisItems nominalItems = tradingNotificationInstrument.NominalAnalysisItems;
                                 NominalAnalysisItem nominalItem = (NominalAnalysisItem)tradingNotificationInstrument.NominalAnalysisItems.AddNew();
                                 nominalItem.NominalSpecification = Supplier.DefaultNominalCode;
                                 nominalItem.Narrative = tradingNotificationInstrument.NominalAnalysisItems[0].Narrative;
@@ -356,7 +353,7 @@ namespace V1Sage200InvoiceUpload.Upload
                 }
             }
 
-            return posting_reference.ToString();
+            return posting_reference;
           
         }
 
@@ -460,13 +457,13 @@ namespace V1Sage200InvoiceUpload.Upload
             {
                 // Works on the static instrument set during posting, so this must run after
                 // PostAndMatchInvoice has assigned it.
-                PIProjAnalysisCoord = PCProjectPurchaseInvoiceAnalysisCoordinatorFactory.Factory.CreateNew(tradingNotificationInstrument as TradingInstrument);
+                PIProjAnalysisCoord = PCProjectPurchaseInvoiceAnalysisCoordinatorFactory.Factory.CreateNew(tradingNotificationInstrument);
                 PIProjAnalysisCoord.UseDetails = true;
             }
 
             else
             {
-                PCNProjAnalysisCoord = PCProjectPurchaseCreditNoteAnalysisCoordinatorFactory.Factory.CreateNew(tradingNotificationInstrument as TradingInstrument);
+                PCNProjAnalysisCoord = PCProjectPurchaseCreditNoteAnalysisCoordinatorFactory.Factory.CreateNew(tradingNotificationInstrument);
                 PCNProjAnalysisCoord.UseDetails = true;
             }
 
@@ -665,9 +662,6 @@ namespace V1Sage200InvoiceUpload.Upload
             Supplier supp = null;
             try
             {
-                Filter dbCustDocRef = new Filter("DocumentNo", null);
-                Filter dbStockCode = new Filter("ItemCode", null);
-
                 // Returns null instead of throwing when the supplier is missing or the fetch
                 // fails. The error is only logged, so callers must check for null.
                 supp = SupplierFactory.Factory.Fetch(SupplierRef.Trim());

@@ -132,7 +132,7 @@ namespace V1Sage200InvoiceUpload.Upload
                 bool IsNum = int.TryParse(UrnString, out Urn_Num);
                 if (IsNum)
                 {
-                    Console.WriteLine("SAGEURN=" + UrnString.ToString());
+                    Console.WriteLine("SAGEURN=" + UrnString);
                     UpdateDbArchive(UrnString, ThisV1XMLData.BlobId, UpdateStatus);
                 }
                 if (moveIt)
@@ -298,7 +298,6 @@ namespace V1Sage200InvoiceUpload.Upload
             // Document dates are parsed as en-GB whatever the thread culture is, so 03/04/2024 is
             // read as 3 April.
             System.Globalization.CultureInfo cultureInfo = new System.Globalization.CultureInfo("en-GB");
-            var ci = System.Threading.Thread.CurrentThread.CurrentCulture;
             Log.LogMessage("Processing NONPOP");
             try
             {

@@ -164,7 +164,7 @@ namespace V1Sage200InvoiceUpload.V1Interface
                 Log.LogMessage(Log.ExceptionToString(ex, IniValues.LogLevel));
                 throw;
 			}
-			return NomItems; ;
+			return NomItems;
 		}
 
 		/// <summary>
@@ -231,7 +231,7 @@ namespace V1Sage200InvoiceUpload.V1Interface
 			}
 			// Amounts are compared exactly as decimals. For example, a header VAT of 20.00 against
 			// lines of 10.00 and 9.99 gives a mismatch of 0.01.
-			if ((Decimal)(TaxTotal - V1XMLData.InvCredTaxValue) != 0)
+			if (TaxTotal - V1XMLData.InvCredTaxValue != 0)
 			{
 				StatusString = StatusString + " Header VAT "
 					+ V1XMLData.InvCredTaxValue.ToString() + " <> Total in lines "
@@ -246,7 +246,7 @@ namespace V1Sage200InvoiceUpload.V1Interface
 
 			// Only nominal lines are summed. Order lines and project lines are not part of the
 			// goods total.
-			if ((Decimal)(NominalTotal - V1XMLData.InvCredGoodsValue) != 0)
+			if (NominalTotal - V1XMLData.InvCredGoodsValue != 0)
 			{
 				StatusString = StatusString + " Header Goods amount (" + V1XMLData.InvCredGoodsValue.ToString()
 					+ ") <> Total of nominal transactions(" + NominalTotal.ToString()
@@ -277,7 +277,6 @@ namespace V1Sage200InvoiceUpload.V1Interface
 				bool RetValue = true;
 				bool FileIsLocked = true;
 
-				XmlReaderSettings settings;
 				// The same wait with no timeout as in ReadXMLFile. It can block forever on a file
 				// that stays locked; a removed file ends it.
 				while (FileIsLocked)
@@ -290,7 +289,6 @@ namespace V1Sage200InvoiceUpload.V1Interface
 					Log.LogMessage("File " + XMLFile + "Not Found");
 					RetValue = false;
 				}
-				settings = new XmlReaderSettings();
 				try
 				{
 					XPathDocument doc = new XPathDocument(XMLFile);
@@ -496,7 +494,7 @@ namespace V1Sage200InvoiceUpload.V1Interface
 										TranLineItem.DelNoteNo = reader.Value;
 										break;
 									case "GRN":
-										TranLineItem.GRN = reader.Value.ToString();
+										TranLineItem.GRN = reader.Value;
 										// "NA" is stored as "0", the same value a nominal line
 										// leaves behind.
 										if (TranLineItem.GRN == "NA")

@@ -97,7 +97,7 @@ namespace V1ScreenMods.Common
                     // takes precedence, and Reference is used only when URN is empty.
                     string tmpfilecontents = "CO_CODE\r\n=\r\n" + Co_Code;
                     if (SelectedLineData.URN.Length > 0)
-                        tmpfilecontents = tmpfilecontents + "\r\nURN\r\n=\r\n" + SelectedLineData.URN.ToString();
+                        tmpfilecontents = tmpfilecontents + "\r\nURN\r\n=\r\n" + SelectedLineData.URN;
                     else
                     {
                         if(SelectedLineData.Reference.Length > 0)
@@ -260,7 +260,7 @@ namespace V1ScreenMods.Common
             StringBuilder temp = new StringBuilder(255);
             // Values longer than 254 characters are cut off; a missing section or key returns an
             // empty string.
-            uint i = GetPrivateProfileString(Section, Key, "", temp, 255, iniPath.Trim());
+            GetPrivateProfileString(Section, Key, "", temp, 255, iniPath.Trim());
             return temp.ToString().Trim();
 
         }
@@ -455,8 +455,7 @@ namespace V1ScreenMods.Common
                 MyF.WriteLine(_Sage.ActiveCompany.Database);
                 MyF.WriteLine(Sage.Accounting.Application.ActiveUserName);
                 MyF.Close();
-                String Debug = "N";
-                Debug = CommonRoutines.GetIniValue("Barcodes", "Barcode_File_Debug", CommonRoutines.GetIniPath());
+                String Debug = CommonRoutines.GetIniValue("Barcodes", "Barcode_File_Debug", CommonRoutines.GetIniPath());
                 if (Debug == "Y")
                 {
                     DoMessage("Barcode file " + MyFile + " created", true, true);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using _Sage = Sage.Accounting.Application;
 using Sage.Accounting.NominalLedger;
 
 
@@ -24,8 +23,8 @@ namespace V1ScreenMods.NominalLedger
         Sage.Common.Controls.Button V1ViewButton;
         Sage.Common.Amendability.AmendableControl buttonPanel;
         //Application Global variables
-        String Co_Code = global::V1ScreenMods.Common.CommonRoutines.FunctionalCoCode();
-        String Co_Name = global::V1ScreenMods.Common.CommonRoutines.FunctionalCompanyName();
+        String Co_Code = V1ScreenMods.Common.CommonRoutines.FunctionalCoCode();
+        String Co_Name = V1ScreenMods.Common.CommonRoutines.FunctionalCompanyName();
         Int32 index;
         #endregion
         #region Start
@@ -33,13 +32,13 @@ namespace V1ScreenMods.NominalLedger
         {
             NomForm = Form;
             // Start of generic things for all objects
-            if (global::V1ScreenMods.Common.CommonRoutines.IniFileexists() == true)
+            if (V1ScreenMods.Common.CommonRoutines.IniFileexists())
             {
                 // Nothing is hooked up unless the settings file exists and both the archive and
                 // this screen's button are switched on with exactly "Y".
-                if (global::V1ScreenMods.Common.CommonRoutines.GetIniValue("General", "DbArchiveInstalled", global::V1ScreenMods.Common.CommonRoutines.GetIniPath()) == "Y")
+                if (V1ScreenMods.Common.CommonRoutines.GetIniValue("General", "DbArchiveInstalled", V1ScreenMods.Common.CommonRoutines.GetIniPath()) == "Y")
                 {
-                    if (global::V1ScreenMods.Common.CommonRoutines.GetIniValue("DrillDownFormButtons", "NomTransactionEnq", global::V1ScreenMods.Common.CommonRoutines.GetIniPath()) == "Y")
+                    if (V1ScreenMods.Common.CommonRoutines.GetIniValue("DrillDownFormButtons", "NomTransactionEnq", V1ScreenMods.Common.CommonRoutines.GetIniPath()) == "Y")
                     {
                         NominalTransList = NomForm.FindControlByName("currenttransactionsList").UnderlyingControl as Sage.Common.Controls.List;
                         // The selected line is captured on click, not read when the button is
@@ -53,7 +52,7 @@ namespace V1ScreenMods.NominalLedger
                         //get the underlying button
                         V1ViewButton = buttonPanel.Controls[index].UnderlyingControl as Sage.Common.Controls.Button;
                         // An empty ButtonText setting leaves the button with no caption.
-                        V1ViewButton.Text = global::V1ScreenMods.Common.CommonRoutines.GetIniValue("DrillDownFormButtons", "ButtonText", global::V1ScreenMods.Common.CommonRoutines.GetIniPath());
+                        V1ViewButton.Text = V1ScreenMods.Common.CommonRoutines.GetIniValue("DrillDownFormButtons", "ButtonText", V1ScreenMods.Common.CommonRoutines.GetIniPath());
                         V1ViewButton.Click += new EventHandler(V1ViewButton_Click);
 
                     }
@@ -69,28 +68,28 @@ namespace V1ScreenMods.NominalLedger
         /// </summary>
         private void V1ViewButton_Click(object sender, EventArgs e)
         {
-            string V1_PI_DessTable = global::V1ScreenMods.Common.CommonRoutines.GetIniValue("DbArchive", "Purchase_Invoices_Table", global::V1ScreenMods.Common.CommonRoutines.GetIniPath());
-            string V1_PI_Tag = global::V1ScreenMods.Common.CommonRoutines.GetIniValue("DbArchive", "Archive_Tag", global::V1ScreenMods.Common.CommonRoutines.GetIniPath());
-            string V1_PI_UniqueField = global::V1ScreenMods.Common.CommonRoutines.GetIniValue("DbArchive", "Sage_Field", global::V1ScreenMods.Common.CommonRoutines.GetIniPath());
+            string V1_PI_DessTable = V1ScreenMods.Common.CommonRoutines.GetIniValue("DbArchive", "Purchase_Invoices_Table", V1ScreenMods.Common.CommonRoutines.GetIniPath());
+            string V1_PI_Tag = V1ScreenMods.Common.CommonRoutines.GetIniValue("DbArchive", "Archive_Tag", V1ScreenMods.Common.CommonRoutines.GetIniPath());
+            string V1_PI_UniqueField = V1ScreenMods.Common.CommonRoutines.GetIniValue("DbArchive", "Sage_Field", V1ScreenMods.Common.CommonRoutines.GetIniPath());
             // Both lines are null until a row has been clicked in one of the lists.
-            if (NLListLine == null && NLHistLine == null) global::V1ScreenMods.Common.CommonRoutines.DoMessage("No transaction selected", true, true);
+            if (NLListLine == null && NLHistLine == null) V1ScreenMods.Common.CommonRoutines.DoMessage("No transaction selected", true, true);
             else
             {
                 Sage.Accounting.PurchaseLedger.PostedPurchaseAccountEntries entries = null;
                 // The two click handlers clear each other's line, so at most one of these fetches
                 // runs.
-                if (NLListLine != null) entries = (Sage.Accounting.PurchaseLedger.PostedPurchaseAccountEntries)Sage.Accounting.PurchaseLedger.PostedPurchaseAccountEntriesFactory.Factory.FetchEntriesWithURNAndDate(NLListLine.URN, NLListLine.InstrumentDate);
-                if (NLHistLine != null) entries = (Sage.Accounting.PurchaseLedger.PostedPurchaseAccountEntries)Sage.Accounting.PurchaseLedger.PostedPurchaseAccountEntriesFactory.Factory.FetchEntriesWithURNAndDate(NLHistLine.URN, NLHistLine.InstrumentDate);
+                if (NLListLine != null) entries = Sage.Accounting.PurchaseLedger.PostedPurchaseAccountEntriesFactory.Factory.FetchEntriesWithURNAndDate(NLListLine.URN, NLListLine.InstrumentDate);
+                if (NLHistLine != null) entries = Sage.Accounting.PurchaseLedger.PostedPurchaseAccountEntriesFactory.Factory.FetchEntriesWithURNAndDate(NLHistLine.URN, NLHistLine.InstrumentDate);
 
                 // A blank Archive_Tag or Sage_Field setting falls back to searching the archive on
                 // URN.
                 if (V1_PI_Tag.Length == 0) V1_PI_Tag = "URN";
                 if (V1_PI_UniqueField.Length == 0) V1_PI_UniqueField = "URN";
 
-                global::V1ScreenMods.Common.CommonRoutines.QueryData Querydata = new global::V1ScreenMods.Common.CommonRoutines.QueryData();
+                V1ScreenMods.Common.CommonRoutines.QueryData Querydata = new V1ScreenMods.Common.CommonRoutines.QueryData();
                 if (NLListLine == null && NLHistLine == null)
                 {
-                    global::V1ScreenMods.Common.CommonRoutines.DoMessage("Please select a transaction", true, true);
+                    V1ScreenMods.Common.CommonRoutines.DoMessage("Please select a transaction", true, true);
                 }
                 else
                 {
@@ -121,7 +120,7 @@ namespace V1ScreenMods.NominalLedger
                             Querydata.DocDate = NLListLine.InstrumentDate.ToString("dd/MM/yy");
                         }
                         else
-                            global::V1ScreenMods.Common.CommonRoutines.DoMessage("Transaction is not a purchase invoice", true, true);
+                            V1ScreenMods.Common.CommonRoutines.DoMessage("Transaction is not a purchase invoice", true, true);
                     }
                     if (NLHistLine != null)
                     {
@@ -143,7 +142,7 @@ namespace V1ScreenMods.NominalLedger
                             Querydata.DocDate = NLHistLine.InstrumentDate.ToString("dd/MM/yy");
                         }
                         else
-                            global::V1ScreenMods.Common.CommonRoutines.DoMessage("Transaction is not a purchase invoice", true, true);
+                            V1ScreenMods.Common.CommonRoutines.DoMessage("Transaction is not a purchase invoice", true, true);
                     }
                     // Querydata was created above, so this is always true; for a non purchase line
                     // Srch1 stays null and the drill down opens nothing.
@@ -153,7 +152,7 @@ namespace V1ScreenMods.NominalLedger
                         Querydata.ArchTable = V1_PI_DessTable;
                         Querydata.Co_Code = Co_Code;
                         Querydata.Co_Name = Co_Name;
-                        global::V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown(Querydata);
+                        V1ScreenMods.Common.CommonRoutines.V1ImageDrillDown(Querydata);
                     }
                 }
             }

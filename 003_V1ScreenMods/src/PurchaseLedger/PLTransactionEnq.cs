@@ -148,7 +148,7 @@ namespace V1ScreenMods.PurchaseLedger
         private void postedTransGrid_Click(object sender, EventArgs e)
         {
             // The new instance is replaced at once by what GetPILine returns.
-            CommonRoutines.PITranData PLTranLine = new CommonRoutines.PITranData(); ;
+            CommonRoutines.PITranData PLTranLine = new CommonRoutines.PITranData();
 
             this.PLGridLine = this.postedTransGrid.FocusedItem?.DataSource as PostedPurchaseAccountEntry;
             this.PLGridLine2013 = this.postedTransGrid.FocusedItem?.DataSource as Sage.Accounting.PurchaseLedger.Views.TransactionEnquiryView;
@@ -201,7 +201,7 @@ namespace V1ScreenMods.PurchaseLedger
             this.PLGridLine = null; 
             this.PLGridLine2013 = null;
 
-            CommonRoutines.PITranData PLTranLine = new CommonRoutines.PITranData(); ;
+            CommonRoutines.PITranData PLTranLine = new CommonRoutines.PITranData();
 
             this.LineTranType = "Historic";
 
@@ -236,7 +236,7 @@ namespace V1ScreenMods.PurchaseLedger
         {
             // If the try block below throws, this empty instance is what reaches the barcode
             // ButtonOn call at the end.
-            CommonRoutines.PITranData PLTranLine = new CommonRoutines.PITranData(); ;
+            CommonRoutines.PITranData PLTranLine = new CommonRoutines.PITranData();
             // Fires when the form switches to a new record, so all cached lines from the previous
             // one are dropped.
             this.PLTranCoord = e.BusinessObject as TransactionEnquiryCoordinator;
@@ -348,13 +348,12 @@ namespace V1ScreenMods.PurchaseLedger
             // A single space stands for "nothing chosen yet"; an empty value read from the line is
             // reported as having no barcode.
             string Barcode = " ";
-            CommonRoutines.PITranData PLTranLine = new CommonRoutines.PITranData(); ;
+            CommonRoutines.PITranData PLTranLine = new CommonRoutines.PITranData();
              
             string SageField = CommonRoutines.GetIniValue("DbArchive", "Sage_Field", CommonRoutines.GetIniPath());
 
             // Uses the grid that was clicked last, which is "Current" or "Historic".
             PLTranLine = this.GetPILine(this.LineTranType);
-            Barcode = " ";
 
             if (SageField.Length == 0) SageField = "URN";
 

@@ -44,7 +44,6 @@ namespace V1ScreenMods.PurchaseLedger
         {
             Sage.Accounting.PurchaseLedger.PendingPurchaseBatchItem PurchaseInst = (Sage.Accounting.PurchaseLedger.PendingPurchaseBatchItem)sender;
 
-            Response response;
             // Settings are read on every commit, so changing them takes effect without reopening
             // the form.
             if (CommonRoutines.GetIniValue("General", "BarcodingInstalled", CommonRoutines.GetIniPath()) == "Y")
@@ -70,8 +69,7 @@ namespace V1ScreenMods.PurchaseLedger
                     }
                 }
             }
-            response = new Response(ResponseArgs.Empty);
-            return response;
+            return new Response(ResponseArgs.Empty);
         }
     }
 }

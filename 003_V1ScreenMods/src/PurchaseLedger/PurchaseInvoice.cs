@@ -60,7 +60,6 @@ namespace V1ScreenMods.PurchaseLedger
         private void cmdSave_Click(object sender, EventArgs e)
         {
             long SavedURN;
-            string V1DocDate;
             PostedPurchaseAccountEntries outEntries = null;
 
             if(CrInv == "Invoice")
@@ -72,14 +71,12 @@ namespace V1ScreenMods.PurchaseLedger
                 URN = SavedURN.ToString();
                 // The fetched entries are not used; only the URN string reaches the print call.
                 outEntries = PostedPurchaseAccountEntriesFactory.Factory.FetchEntriesWithURNAndDate(SavedURN, PIInst.InstrumentDate);
-                V1DocDate = PIInst.InstrumentDate.ToString();
 				}
 			else
 				{
 				PCrInst = PLInvForm.BoundObjects[0] as PurchaseCreditNoteInstrument;
                 SavedURN = PCrInst.PostingReference.URN - 1;
                 URN = SavedURN.ToString();
-                V1DocDate = PCrInst.InstrumentDate.ToString();
                 outEntries = PostedPurchaseAccountEntriesFactory.Factory.FetchEntriesWithURNAndDate(SavedURN, PCrInst.InstrumentDate);
 			}
             // Invoices and credit notes both print against the Purchase_Invoices archive.

@@ -52,8 +52,8 @@ namespace V1ScreenMods.SOP
             if (CommonRoutines.GetIniValue("DrillDownFormButtons", "AmendDespatchNote", CommonRoutines.GetIniPath()) != "Y")
                 return;
 
-            buttonPanel = (AmendableControl)AmendForm.FindControlByName("buttonPanel");
-            DespatchAmendList = ((AmendableControl)AmendForm.FindControlByName("stockList")).UnderlyingControl as Sage.ObjectStore.Controls.List;
+            buttonPanel = AmendForm.FindControlByName("buttonPanel");
+            DespatchAmendList = AmendForm.FindControlByName("stockList").UnderlyingControl as Sage.ObjectStore.Controls.List;
 
             DespatchAmendList.Click += new EventHandler(this.DespatchAmendList_Click);
 

@@ -48,10 +48,10 @@ namespace V1ScreenMods.SOP
             if (CommonRoutines.GetIniValue("DrillDownFormButtons", "AmendDespatchNoteHistory", CommonRoutines.GetIniPath()) != "Y")
                 return;
 
-            buttonPanel = (AmendableControl)AmendHistoryForm.FindControlByName("buttonPanel");
+            buttonPanel = AmendHistoryForm.FindControlByName("buttonPanel");
             // The grid click handler is attached outside the try, so a failure adding the button
             // still leaves selection tracking in place.
-            DespatchAmendHistoryGrid = ((AmendableControl)AmendHistoryForm.FindControlByName("grid")).UnderlyingControl as Grid;
+            DespatchAmendHistoryGrid = AmendHistoryForm.FindControlByName("grid").UnderlyingControl as Grid;
 
             DespatchAmendHistoryGrid.Click += new EventHandler(this.DespatchAmendHistoryGrid_Click);
 

@@ -54,7 +54,7 @@ namespace V1ScreenMods.SOP
                    
                     try
                     {
-                        buttonPanel = (AmendableControl)AmendForm.FindControlByName("buttonPanel");
+                        buttonPanel = AmendForm.FindControlByName("buttonPanel");
                         index = buttonPanel.Controls.Add("Sage.Common.Controls.Button", "V1ViewButton");
                         V1ViewButton = buttonPanel.Controls[index].UnderlyingControl as Sage.Common.Controls.Button;
                         V1ViewButton.Text = CommonRoutines.GetIniValue("DrillDownFormButtons", "ButtonText", CommonRoutines.GetIniPath());
@@ -81,7 +81,7 @@ namespace V1ScreenMods.SOP
                     {
                         try
                         {   
-                            buttonPanelB = (AmendableControl)AmendForm.FindControlByName("buttonPanel");       
+                            buttonPanelB = AmendForm.FindControlByName("buttonPanel");       
                            index = buttonPanelB.Controls.Add("Sage.Common.Controls.Button", "V1BarcodeButton");
                             V1BarcodeButton = buttonPanelB.Controls[index].UnderlyingControl as Sage.Common.Controls.Button;
                             V1BarcodeButton.Text = CommonRoutines.GetIniValue("BarcodeFormButtons", "ButtonText", CommonRoutines.GetIniPath());

@@ -44,7 +44,7 @@ namespace V1ScreenMods.SOP
             try
             {
            
-            buttonPanel = (AmendableControl)Viewform.FindControlByName("buttonPanel");
+            buttonPanel = Viewform.FindControlByName("buttonPanel");
 
             index = buttonPanel.Controls.Add("Sage.Common.Controls.Button", "V1ViewButton");
             V1ViewButton = buttonPanel.Controls[index].UnderlyingControl as Sage.Common.Controls.Button;

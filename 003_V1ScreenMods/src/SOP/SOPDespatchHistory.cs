@@ -54,8 +54,8 @@ namespace V1ScreenMods.SOP
                 if (CommonRoutines.GetIniValue("BarcodeFormButtons", "ViewDespatchNote", CommonRoutines.GetIniPath()) == "Y" ||
                     CommonRoutines.GetIniValue("DrillDownFormButtons", "ViewDespatchNote", CommonRoutines.GetIniPath()) == "Y")
                 {
-                    buttonPanel = (AmendableControl)HistForm.FindControlByName("buttonPanel");
-                    DespatchList = ((AmendableControl)HistForm.FindControlByName("list")).UnderlyingControl as Sage.Common.Controls.List;
+                    buttonPanel = HistForm.FindControlByName("buttonPanel");
+                    DespatchList = HistForm.FindControlByName("list").UnderlyingControl as Sage.Common.Controls.List;
                     // Only the first row is preselected; unlike the other forms, the click
                     // handlers do not fall back to it later.
                     if (DespatchList.Items.Count > 0)
@@ -92,7 +92,7 @@ namespace V1ScreenMods.SOP
                         {
                             // The panel is looked up again here, so this block does not depend on
                             // the earlier one having run.
-                            buttonPanel = (AmendableControl)HistForm.FindControlByName("buttonPanel");
+                            buttonPanel = HistForm.FindControlByName("buttonPanel");
                             index = buttonPanel.Controls.Add("Sage.Common.Controls.Button", "V1BarcodeButton");
                             V1BarcodeButton = buttonPanel.Controls[index].UnderlyingControl as Sage.Common.Controls.Button;
                             V1BarcodeButton.Text = CommonRoutines.GetIniValue("BarcodeFormButtons", "ButtonText", CommonRoutines.GetIniPath());

@@ -29,7 +29,7 @@ namespace V1ScreenMods.Tofindini
             if (CommonRoutines.GetIniValue("General", "CoDetailsButton", CommonRoutines.GetIniPath()) == "N")
                 return;
 
-            buttonPanel = (AmendableControl)CoForm.FindControlByName("buttonPanel");
+            buttonPanel = CoForm.FindControlByName("buttonPanel");
             int index = buttonPanel.Controls.Add("Sage.Common.Controls.Button", "FindV1Button");
 
             FindV1Button = buttonPanel.Controls[index].UnderlyingControl as Sage.Common.Controls.Button;
