@@ -38,34 +38,30 @@ namespace V1ScreenMods.SalesLedger
         {
             CustomerEnqForm = Form;
             Co_Code = CommonRoutines.FunctionalCoCode();
+            if (CommonRoutines.IniFileexists())
             {
-                if (CommonRoutines.IniFileexists())
+                if (CommonRoutines.GetIniValue("General", "DbArchiveInstalled", CommonRoutines.GetIniPath()) == "Y")
                 {
+                    if (CommonRoutines.GetIniValue("DrillDownFormButtons", "CustomerEnqMisc", CommonRoutines.GetIniPath()) == "Y")
                     {
-                        if (CommonRoutines.GetIniValue("General", "DbArchiveInstalled", CommonRoutines.GetIniPath()) == "Y")
+                        try
                         {
-                            if (CommonRoutines.GetIniValue("DrillDownFormButtons", "CustomerEnqMisc", CommonRoutines.GetIniPath()) == "Y")
-                            {
-                                try
-                                {
-                                    // Subscribed before the button is created; a failure while
-                                    // adding the button leaves this handler referring to an unset
-                                    // button.
-                                    CustomerEnqForm.NewBusinessObjectSelected += new NewBusinessObjectSelectedHandler(CustomerEnqForm_NewBusinessObjectSelected);
+                            // Subscribed before the button is created; a failure while
+                            // adding the button leaves this handler referring to an unset
+                            // button.
+                            CustomerEnqForm.NewBusinessObjectSelected += new NewBusinessObjectSelectedHandler(CustomerEnqForm_NewBusinessObjectSelected);
 
-                                    buttonPanel = CustomerEnqForm.FindControlByName("buttonPanel");
-                                    index = buttonPanel.Controls.Add("Sage.Common.Controls.Button", "V1ViewButton");
-                                    V1ViewButton = buttonPanel.Controls[index].UnderlyingControl as Sage.Common.Controls.Button;
-                                    V1ViewButton.Text = CommonRoutines.GetIniValue("DrillDownFormButtons", "MiscButtonText", CommonRoutines.GetIniPath());
-                                    V1ViewButton.Click += new EventHandler(V1ViewButton_Click);
-                                }
-                                catch (Exception ex)
-                                {
-                                    CommonRoutines.DoMessage("Failed to add drilldown button." + ex.Message, true, true);
-                                }
-
-                            }
+                            buttonPanel = CustomerEnqForm.FindControlByName("buttonPanel");
+                            index = buttonPanel.Controls.Add("Sage.Common.Controls.Button", "V1ViewButton");
+                            V1ViewButton = buttonPanel.Controls[index].UnderlyingControl as Sage.Common.Controls.Button;
+                            V1ViewButton.Text = CommonRoutines.GetIniValue("DrillDownFormButtons", "MiscButtonText", CommonRoutines.GetIniPath());
+                            V1ViewButton.Click += new EventHandler(V1ViewButton_Click);
                         }
+                        catch (Exception ex)
+                        {
+                            CommonRoutines.DoMessage("Failed to add drilldown button." + ex.Message, true, true);
+                        }
+
                     }
                 }
             }

@@ -38,37 +38,33 @@ namespace V1ScreenMods.SalesLedger
         {
             CustomerMaintForm = Form;
             Co_Code = CommonRoutines.FunctionalCoCode();
+            if (CommonRoutines.IniFileexists())
             {
-                if (CommonRoutines.IniFileexists())
+                if (CommonRoutines.GetIniValue("General", "DbArchiveInstalled", CommonRoutines.GetIniPath()) == "Y")
                 {
+                    if (CommonRoutines.GetIniValue("DrillDownFormButtons", "CustomerMaintMisc", CommonRoutines.GetIniPath()) == "Y")
                     {
-                        if (CommonRoutines.GetIniValue("General", "DbArchiveInstalled", CommonRoutines.GetIniPath()) == "Y")
+                        try
                         {
-                            if (CommonRoutines.GetIniValue("DrillDownFormButtons", "CustomerMaintMisc", CommonRoutines.GetIniPath()) == "Y")
-                            {
-                                try
-                                {
-                                    // The selection handler is attached before the button exists,
-                                    // so if adding the button fails the handler still runs against
-                                    // an unset button.
-                                    CustomerMaintForm.NewBusinessObjectSelected += new NewBusinessObjectSelectedHandler(CustomerMaintForm_NewBusinessObjectSelected);
+                            // The selection handler is attached before the button exists,
+                            // so if adding the button fails the handler still runs against
+                            // an unset button.
+                            CustomerMaintForm.NewBusinessObjectSelected += new NewBusinessObjectSelectedHandler(CustomerMaintForm_NewBusinessObjectSelected);
 
-                                    buttonPanel = CustomerMaintForm.FindControlByName("buttonPanel");
-                                    // Add returns the position of the new control, which is then
-                                    // used to fetch the underlying Windows control so its text and
-                                    // click handler can be set.
-                                    index = buttonPanel.Controls.Add("Sage.Common.Controls.Button", "V1ViewButton");
-                                    V1ViewButton = buttonPanel.Controls[index].UnderlyingControl as Sage.Common.Controls.Button;
-                                    V1ViewButton.Text = CommonRoutines.GetIniValue("DrillDownFormButtons", "MiscButtonText", CommonRoutines.GetIniPath());
-                                    V1ViewButton.Click += new EventHandler(V1ViewButton_Click);
-                                }
-                                catch (Exception ex)
-                                {
-                                    CommonRoutines.DoMessage("Failed to add drilldown button." + ex.Message, true, true);
-                                }
-
-                            }
+                            buttonPanel = CustomerMaintForm.FindControlByName("buttonPanel");
+                            // Add returns the position of the new control, which is then
+                            // used to fetch the underlying Windows control so its text and
+                            // click handler can be set.
+                            index = buttonPanel.Controls.Add("Sage.Common.Controls.Button", "V1ViewButton");
+                            V1ViewButton = buttonPanel.Controls[index].UnderlyingControl as Sage.Common.Controls.Button;
+                            V1ViewButton.Text = CommonRoutines.GetIniValue("DrillDownFormButtons", "MiscButtonText", CommonRoutines.GetIniPath());
+                            V1ViewButton.Click += new EventHandler(V1ViewButton_Click);
                         }
+                        catch (Exception ex)
+                        {
+                            CommonRoutines.DoMessage("Failed to add drilldown button." + ex.Message, true, true);
+                        }
+
                     }
                 }
             }

@@ -46,40 +46,36 @@ namespace V1ScreenMods.SalesLedger
 
             if (CommonRoutines.IniFileexists())
             {
+                if (CommonRoutines.GetIniValue("General", "DbArchiveInstalled", CommonRoutines.GetIniPath()) == "Y")
                 {
-                    if (CommonRoutines.GetIniValue("General", "DbArchiveInstalled", CommonRoutines.GetIniPath()) == "Y")
+                    try
                     {
+                        // Tracking the grid click keeps the last clicked row, because the
+                        // button handler reads that row rather than the grid's current
+                        // focus.
+                        PostedTransGrid = SalesInvForm.FindControlByName("postedTransGrid").UnderlyingControl as Sage.ObjectStore.Controls.Grid;
+                        PostedTransGrid.Click += new EventHandler(PostedTransGrid_Click);
+                        SalesInvForm.NewBusinessObjectSelected += new NewBusinessObjectSelectedHandler(SalesInvForm_NewBusinessObjectSelected);
+                    }
+                    catch (Exception ex)
+                    {
+                        CommonRoutines.DoMessage("Failed to trap Customer transaction select" + ex.Message, true, true);
+                    }
+                    // Runs even if grid wiring failed above; the button then always
+                    // reports that no transaction is selected.
+                    if (CommonRoutines.GetIniValue("DrillDownFormButtons", "SalesInvTransactionEnq", CommonRoutines.GetIniPath()) == "Y")
+                    {
+                        try
                         {
-                            try
-                            {
-                                // Tracking the grid click keeps the last clicked row, because the
-                                // button handler reads that row rather than the grid's current
-                                // focus.
-                                PostedTransGrid = SalesInvForm.FindControlByName("postedTransGrid").UnderlyingControl as Sage.ObjectStore.Controls.Grid;
-                                PostedTransGrid.Click += new EventHandler(PostedTransGrid_Click);
-                                SalesInvForm.NewBusinessObjectSelected += new NewBusinessObjectSelectedHandler(SalesInvForm_NewBusinessObjectSelected);
-                            }
-                            catch (Exception ex)
-                            {
-                                CommonRoutines.DoMessage("Failed to trap Customer transaction select" + ex.Message, true, true);
-                            }
-                            // Runs even if grid wiring failed above; the button then always
-                            // reports that no transaction is selected.
-                            if (CommonRoutines.GetIniValue("DrillDownFormButtons", "SalesInvTransactionEnq", CommonRoutines.GetIniPath()) == "Y")
-                            {
-                                try
-                                {
-                                    buttonPanel = SalesInvForm.FindControlByName("buttonPanel");
-                                    index = buttonPanel.Controls.Add("Sage.Common.Controls.Button", "V1ViewButton");
-                                    V1ViewButton = buttonPanel.Controls[index].UnderlyingControl as Sage.Common.Controls.Button;
-                                    V1ViewButton.Text = CommonRoutines.GetIniValue("DrillDownFormButtons", "ButtonText", CommonRoutines.GetIniPath());
-                                    V1ViewButton.Click += new EventHandler(V1ViewButton_Click);
-                                }
-                                catch (Exception ex)
-                                {
-                                    CommonRoutines.DoMessage("Failed to add drilldown button." + ex.Message, true, true);
-                                }
-                            }
+                            buttonPanel = SalesInvForm.FindControlByName("buttonPanel");
+                            index = buttonPanel.Controls.Add("Sage.Common.Controls.Button", "V1ViewButton");
+                            V1ViewButton = buttonPanel.Controls[index].UnderlyingControl as Sage.Common.Controls.Button;
+                            V1ViewButton.Text = CommonRoutines.GetIniValue("DrillDownFormButtons", "ButtonText", CommonRoutines.GetIniPath());
+                            V1ViewButton.Click += new EventHandler(V1ViewButton_Click);
+                        }
+                        catch (Exception ex)
+                        {
+                            CommonRoutines.DoMessage("Failed to add drilldown button." + ex.Message, true, true);
                         }
                     }
                 }
