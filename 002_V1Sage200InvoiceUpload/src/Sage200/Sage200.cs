@@ -119,7 +119,7 @@ namespace V1Sage200InvoiceUpload.Sage200
                 string DateFormat = "en-GB";
                 System.Globalization.CultureInfo culture = new System.Globalization.CultureInfo(DateFormat);
                 // EntryType 4 restricts the search to one entry type.
-                e.Query.Filters.Add(new Sage.ObjectStore.Filter("EntryType", (long)4));
+                e.Query.Filters.Add(new Sage.ObjectStore.Filter("EntryType", 4L));
                 e.Query.Filters.Add(new Sage.ObjectStore.Filter("InstrumentNo", InvNumber));
                 e.Query.Filters.Add(new Sage.ObjectStore.Filter("DocumentGrossValue", GrossAmount));
                 // Throws FormatException on an unparsable date; nothing here catches it.
