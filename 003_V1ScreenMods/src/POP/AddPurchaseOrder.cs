@@ -37,7 +37,7 @@ namespace V1ScreenMods.POP
         {
             // The order is taken from the second bound object; the handler relies on that position
             // holding a POPOrder.
-            POPOrder = ((ArrayList)AddOrderForm.BoundObjects)[1] as POPOrder;
+            POPOrder = AddOrderForm.BoundObjects[1] as POPOrder;
             V1ScreenMods.Common.CommonRoutines.V1BarcodePrint("Purchase_Orders", POPOrder.DocumentNo);  
         }
 

@@ -61,7 +61,7 @@ namespace V1ScreenMods.POP
             V1ScreenMods.Common.CommonRoutines.QueryData Q = new V1ScreenMods.Common.CommonRoutines.QueryData();
             // The order is read when the button is pressed, from the second bound object, so it
             // reflects the order currently loaded.
-            PopOrder = ((ArrayList)AmendPOForm.BoundObjects)[1] as POPOrderReturn;
+            PopOrder = AmendPOForm.BoundObjects[1] as POPOrderReturn;
             Q.ArchTable = POArchTable;
             Q.Co_Code = Co_Code;
             // Searches the Purchase_Orders_Table setting on DOCUMENT_NO and the order date.

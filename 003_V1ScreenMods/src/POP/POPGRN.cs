@@ -38,7 +38,7 @@ namespace V1ScreenMods.POP
         private void GRNcmdSave_Click(Object sender, System.EventArgs e)
         {
             // The receipt is taken from the first bound object on this form.
-            ReceiptAdjustment = ((ArrayList)GRNForm.BoundObjects)[0] as POPReceiptReturnAdjustment;
+            ReceiptAdjustment = GRNForm.BoundObjects[0] as POPReceiptReturnAdjustment;
             string GrnNO = ReceiptAdjustment.AdjustmentGRNNo;
             V1ScreenMods.Common.CommonRoutines.V1BarcodePrint("GRNs", GrnNO);
         }

@@ -63,7 +63,7 @@ namespace V1ScreenMods.POP
 
             // The order is taken from the second bound object, matching the amend purchase order
             // form.
-            PopOrder = ((ArrayList)POPDetailsForm.BoundObjects)[1] as POPOrderReturn;
+            PopOrder = POPDetailsForm.BoundObjects[1] as POPOrderReturn;
             V1ScreenMods.Common.CommonRoutines.QueryData Q = new V1ScreenMods.Common.CommonRoutines.QueryData();
             Q.ArchTable = CurrentOrders;
             Q.Co_Code = Co_Code;

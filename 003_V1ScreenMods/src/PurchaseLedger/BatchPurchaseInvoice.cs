@@ -50,7 +50,7 @@ namespace V1ScreenMods.PurchaseLedger
         {
             if (this.CrInv == "Invoice")
             {
-                this.PIInst = (this.PLInvForm.BoundObjects as ArrayList)[0] as PurchaseInvoiceInstrument;
+                this.PIInst = this.PLInvForm.BoundObjects[0] as PurchaseInvoiceInstrument;
                 // The handler takes the posting reference URN minus one as the saved document's
                 // URN, for example 1051 gives 1050.
                 long Glen = this.PIInst.PostingReference.URN - 1;
@@ -58,7 +58,7 @@ namespace V1ScreenMods.PurchaseLedger
             }
             else
             {
-                this.PCrInst = (this.PLInvForm.BoundObjects as ArrayList)[0] as PurchaseCreditNoteInstrument;
+                this.PCrInst = this.PLInvForm.BoundObjects[0] as PurchaseCreditNoteInstrument;
                 long Glen = this.PCrInst.PostingReference.URN-1;
                 URN = Glen.ToString();
             

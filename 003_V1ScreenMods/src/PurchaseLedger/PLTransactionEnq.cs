@@ -48,7 +48,7 @@ namespace V1ScreenMods.PurchaseLedger
             // The first bound object is taken to be the enquiry coordinator, and its supplier is
             // read straight away, so a form bound to anything else throws here, outside any try
             // block.
-            this.PLTranCoord = (this.PLTranForm.BoundObjects as ArrayList)[0] as TransactionEnquiryCoordinator;
+            this.PLTranCoord = this.PLTranForm.BoundObjects[0] as TransactionEnquiryCoordinator;
             this.supplier = this.PLTranCoord.Supplier;
 
             //Add Transaction view drill down

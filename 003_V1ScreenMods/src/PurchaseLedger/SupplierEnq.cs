@@ -79,7 +79,7 @@ namespace V1ScreenMods.PurchaseLedger
 
             // Reads the first bound object when clicked rather than keeping it from the selection
             // event, so the search uses whichever supplier is shown at that moment.
-            this.Supplier = (this.SupplierEnqForm.BoundObjects as ArrayList)[0] as Supplier;
+            this.Supplier = this.SupplierEnqForm.BoundObjects[0] as Supplier;
                 string glen = this.Supplier.SourceReference;
 
             CommonRoutines.QueryData Q = new CommonRoutines.QueryData();

@@ -77,7 +77,7 @@ namespace V1ScreenMods.PurchaseLedger
 
             // Reads the supplier shown at click time; if the first bound object is not a Supplier,
             // the next line throws.
-            this.Supplier = (this.SupplierMaintForm.BoundObjects as ArrayList)[0] as Supplier;
+            this.Supplier = this.SupplierMaintForm.BoundObjects[0] as Supplier;
             string glen = this.Supplier.SourceReference;
 
             CommonRoutines.QueryData Q = new CommonRoutines.QueryData();
